@@ -1,0 +1,6 @@
+namespace SmartContainerRouting.Core.Text;
+
+public static class GroupNameNormalizer
+{
+    public static string? Normalize(string? value) => DisplayNameSanitizer.Sanitize(value)?.ToLowerInvariant();
+}
