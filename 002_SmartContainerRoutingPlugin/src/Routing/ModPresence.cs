@@ -162,6 +162,7 @@ internal static class ModPresence
 
     private static void OnPresent(long sender, string version)
     {
+        VersionCheck.Announced(sender, version);
         if (sender == 0L || sender == ZDOMan.GetSessionID()
             || PeerVersionTracker.IsOlderThan(version, "0.2.3"))
         {

@@ -280,7 +280,7 @@ namespace SmartContainerRouting.Plugin.Routing
                 var receipts = zdo?.GetString("SCR_RelayReceipts", string.Empty);
                 // A repeated request gets the answer it got the first time, so a resend
                 // never adds the item twice.
-                if (zdo != null && !RelayReceipts.TryFind(receipts, sender, requestId, ref accepted))
+                if (zdo != null && !RelayReceipts.TryFind(receipts, sender, requestId, out accepted))
                 {
                     accepted = chest.IsRoutingReady && chest.IsEligibleRoutingDestination && !chest.IsHeld && !chest.IsLockedOrUnknown
                         && Unpack(package, out var preview) is {} item && Accepts(chest, item, preview)

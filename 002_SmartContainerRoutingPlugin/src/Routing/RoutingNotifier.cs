@@ -21,7 +21,7 @@ namespace SmartContainerRouting.Plugin.Routing
 
         private static readonly List<string> PendingLines = new List<string>();
 
-        public static void Moved(ContainerRoutingBehaviour source, ContainerRoutingBehaviour? destination, UnityEngine.Vector3 destinationPosition, string itemType, int amount, bool relayed)
+        public static void Moved(ContainerRoutingBehaviour source, ContainerRoutingBehaviour? destination, UnityEngine.Vector3 destinationPosition, string itemType, int amount, bool relayed = false)
         {
             if (!Enabled || amount <= 0)
             {

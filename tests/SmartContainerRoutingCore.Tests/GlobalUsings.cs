@@ -1,0 +1,9 @@
+global using System;
+global using System.Collections.Generic;
+global using System.Linq;
+global using SmartContainerRouting.Core.Model;
+global using SmartContainerRouting.Core.Persistence;
+global using SmartContainerRouting.Core.Routing;
+global using SmartContainerRouting.Core.Text;
+global using SmartContainerRouting.Core.Versioning;
+global using Xunit;
