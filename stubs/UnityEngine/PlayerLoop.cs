@@ -36,7 +36,8 @@ namespace UnityEngine
             }
         }
 
-        // Destroys every live GameObject (with OnDisable/OnDestroy) and sets Time back to zero.
+        // Destroys every live GameObject (with OnDisable/OnDestroy). Time keeps running, as it does
+        // across scene loads.
         public static void Reset()
         {
             for (int pass = 0; pass < 8 && GameObject.Live.Count > 0; pass++)
@@ -51,7 +52,6 @@ namespace UnityEngine
             }
             GameObject.Live.Clear();
             MonoBehaviour.ResetAll();
-            Time.Reset();
         }
     }
 
@@ -77,15 +77,6 @@ namespace UnityEngine
             unscaledDeltaTime = deltaSeconds;
             s_time += deltaSeconds;
             s_unscaledTime += deltaSeconds;
-        }
-
-        internal static void Reset()
-        {
-            s_time = 0;
-            s_unscaledTime = 0;
-            deltaTime = 0f;
-            unscaledDeltaTime = 0f;
-            frameCount = 0;
         }
     }
 

@@ -8,6 +8,15 @@ public class Piece : MonoBehaviour
     // Kept here until the object has a valid ZDO, then kept in the ZDO.
     private long m_creator;
 
+    private void Awake()
+    {
+        ZNetView nview = GetComponent<ZNetView>();
+        if (m_creator != 0L && nview != null && nview.IsValid() && nview.GetZDO().GetLong(ZDOVars.s_creator) == 0L)
+        {
+            nview.GetZDO().Set(ZDOVars.s_creator, m_creator);
+        }
+    }
+
     public long GetCreator()
     {
         ZNetView nview = GetComponent<ZNetView>();

@@ -22,9 +22,10 @@ public class PrivateArea : MonoBehaviour
         m_allAreas.Remove(this);
     }
 
+    // A placed ward is on until it is turned off.
     public bool IsEnabled()
     {
-        return m_nview != null && m_nview.IsValid() && m_nview.GetZDO().GetBool(ZDOVars.s_enabled);
+        return m_nview != null && m_nview.IsValid() && m_nview.GetZDO().GetBool(ZDOVars.s_enabled, true);
     }
 
     // Host: turns the ward on or off.

@@ -127,7 +127,7 @@ public class ZNet : MonoBehaviour
     // Host: a player joins the world (and spawns unless told not to).
     public ZNetPeer AddPeer(long uid, string name, bool runsPlugin, bool isServer = false, bool spawned = true)
     {
-        RemovePeer(uid);
+        DropPeer(GetPeer(uid));
         ZNetPeer peer = new ZNetPeer { m_uid = uid, m_playerName = name, m_runsPlugin = runsPlugin, m_server = isServer };
         if (spawned && ZDOMan.instance != null)
         {
@@ -140,17 +140,21 @@ public class ZNet : MonoBehaviour
     // Host: a player leaves. Its character goes away and the local session takes over its objects.
     public void RemovePeer(long uid)
     {
-        ZNetPeer peer = GetPeer(uid);
-        if (peer == null)
+        if (DropPeer(GetPeer(uid)) && ZDOMan.instance != null)
         {
-            return;
-        }
-        m_peers.Remove(peer);
-        if (ZDOMan.instance != null)
-        {
-            ZDOMan.instance.DestroyZDO(ZDOMan.instance.GetZDO(peer.m_characterID));
             ZDOMan.instance.ReassignOwner(uid, m_localSessionId);
         }
+    }
+
+    private bool DropPeer(ZNetPeer peer)
+    {
+        if (peer == null)
+        {
+            return false;
+        }
+        m_peers.Remove(peer);
+        ZDOMan.instance?.DestroyZDO(ZDOMan.instance.GetZDO(peer.m_characterID));
+        return true;
     }
 
     // Host: runs the action as that session (ZDOMan.GetSessionID() returns it meanwhile).

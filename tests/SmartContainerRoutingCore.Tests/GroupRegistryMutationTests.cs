@@ -36,8 +36,10 @@ public class GroupRegistryMutationTests
     {
         var registry = Apply(GroupRegistryMutation.RenameGroup("ore", "Metal", 1));
 
+        var metal = registry.GetGroup("metal")!;
+
         Assert.Null(registry.GetGroup("ore"));
-        Assert.Equal(("g1", "Copper Tin"), (registry.GetGroup("metal")!.Id, string.Join(" ", registry.GetGroup("metal")!.ItemTypes)));
+        Assert.Equal(("g1", "Copper Tin"), (metal.Id, string.Join(" ", metal.ItemTypes)));
     }
 
     [Fact]

@@ -19,11 +19,17 @@ public abstract class GameTest : IDisposable
     private readonly TextWriter _console = Console.Out;
     private readonly StringWriter _output = new();
 
-    protected GameTest()
+    protected GameTest(string config = null)
     {
         Console.SetOut(_output);
+        // Each world starts well after the last one, so nothing timed carries over.
+        PlayerLoop.RunFrame(300f);
+        Directory.CreateDirectory(Path.GetDirectoryName(ConfigPath));
+        File.WriteAllText(ConfigPath, config ?? string.Empty);
         Host = new ExampleHost();
     }
+
+    protected static string ConfigPath => Path.Combine("BepInEx", "config", SmartContainerRoutingPlugin.PluginGuid + ".cfg");
 
     protected ExampleHost Host { get; }
 
