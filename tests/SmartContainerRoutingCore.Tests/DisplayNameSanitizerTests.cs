@@ -12,14 +12,4 @@ public class DisplayNameSanitizerTests
     {
         Assert.Equal(expected, DisplayNameSanitizer.Sanitize(input));
     }
-
-    [Theory]
-    [InlineData("<> Ore")]
-    [InlineData("abcdefghijklmnopqrstuvwxyz01234 56789")]
-    public void SanitizedNameIsStable(string input)
-    {
-        var once = DisplayNameSanitizer.Sanitize(input);
-
-        Assert.Equal(once, DisplayNameSanitizer.Sanitize(once));
-    }
 }

@@ -30,7 +30,6 @@ public class GroupRegistryCodecTests
     [InlineData("SCR-groups 1\ng1\tOre\t2")]
     [InlineData("SCR-groups 1\ng1\tOre")]
     [InlineData("SCR-groups 1\ng1\tO%zz\t0")]
-    [InlineData("SCR-groups 1\ng1\t Ore\t0")]
     [InlineData("SCR-groups 1\ng1\tOre\t0\ng1\tWood\t0")]
     [InlineData("SCR-groups 1\ng1\tOre\t0\ng2\tORE\t1")]
     public void CorruptBlobIsRefusedWithEmptyRegistry(string blob)

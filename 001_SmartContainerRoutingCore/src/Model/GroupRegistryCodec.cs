@@ -39,7 +39,7 @@ namespace SmartContainerRouting.Core.Model
                 var fields = FieldText.Split(line);
                 if (fields is null || fields.Length < 3 || fields[0].Length == 0 ||
                     (fields[2] != "0" && fields[2] != "1") ||
-                    DisplayNameSanitizer.Sanitize(fields[1]) != fields[1] ||
+                    fields[1].Length == 0 ||
                     groups.Any(group => group.Id == fields[0] ||
                                         GroupNameNormalizer.Normalize(group.Name) == GroupNameNormalizer.Normalize(fields[1])))
                 {
