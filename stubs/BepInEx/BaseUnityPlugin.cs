@@ -15,17 +15,8 @@ namespace BepInEx
         protected BaseUnityPlugin()
         {
             BepInPlugin metadata = GetType().GetCustomAttribute<BepInPlugin>();
-            string name = metadata?.Name ?? GetType().Name;
-            string guid = metadata?.GUID ?? GetType().FullName;
-
-            Logger = new ManualLogSource(name);
-            if (metadata == null)
-            {
-                Logger.LogWarning($"{GetType().FullName} has no BepInPlugin attribute; using its type name.");
-            }
-
-            string configPath = Path.Combine(Directory.GetCurrentDirectory(), "BepInEx", "config", guid + ".cfg");
-            Config = new ConfigFile(configPath, false, metadata);
+            Logger = new ManualLogSource(metadata.Name);
+            Config = new ConfigFile(Path.Combine("BepInEx", "config", metadata.GUID + ".cfg"));
         }
 
         protected ManualLogSource Logger { get; }

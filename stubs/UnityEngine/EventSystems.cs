@@ -1,45 +1,24 @@
-// Stand-in for the Unity engine: UnityEngine.EventSystems (pointer handler interfaces, event data,
-// the UI behaviour base); no input is read.
+// Stand-in for the Unity engine: UnityEngine.EventSystems (pointer handler interfaces and event
+// data); no input is read.
 namespace UnityEngine.EventSystems
 {
-    public interface IEventSystemHandler
-    {
-    }
-
-    public interface IPointerEnterHandler : IEventSystemHandler
+    public interface IPointerEnterHandler
     {
         void OnPointerEnter(PointerEventData eventData);
     }
 
-    public interface IPointerExitHandler : IEventSystemHandler
+    public interface IPointerExitHandler
     {
         void OnPointerExit(PointerEventData eventData);
     }
 
-    public interface IPointerClickHandler : IEventSystemHandler
-    {
-        void OnPointerClick(PointerEventData eventData);
-    }
-
-    public abstract class UIBehaviour : MonoBehaviour
+    public class EventSystem
     {
     }
 
-    public class EventSystem : UIBehaviour
-    {
-    }
-
-    public class BaseEventData
-    {
-        public BaseEventData(EventSystem eventSystem)
-        {
-        }
-    }
-
-    public class PointerEventData : BaseEventData
+    public class PointerEventData
     {
         public PointerEventData(EventSystem eventSystem)
-            : base(eventSystem)
         {
         }
     }

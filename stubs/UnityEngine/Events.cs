@@ -1,57 +1,24 @@
 // Stand-in for the Unity engine: UnityEngine.Events (runtime listeners only).
 using System;
-using System.Collections.Generic;
 
 namespace UnityEngine.Events
 {
-    public delegate void UnityAction();
-
-    public delegate void UnityAction<T0>(T0 arg0);
-
-    public abstract class UnityEventBase
+    public class UnityEvent
     {
-        private protected readonly List<Delegate> Listeners = new List<Delegate>();
+        private Action _listeners;
 
-        public void RemoveAllListeners() => Listeners.Clear();
+        public void AddListener(Action call) => _listeners += call;
 
-        private protected void Add(Delegate call)
-        {
-            if (call == null)
-            {
-                throw new ArgumentNullException(nameof(call));
-            }
-            Listeners.Add(call);
-        }
+        // Exceptions reach the caller.
+        public void Invoke() => _listeners?.Invoke();
     }
 
-    public class UnityEvent : UnityEventBase
+    public class UnityEvent<T0>
     {
-        public void AddListener(UnityAction call) => Add(call);
+        private Action<T0> _listeners;
 
-        public void RemoveListener(UnityAction call) => Listeners.Remove(call);
+        public void AddListener(Action<T0> call) => _listeners += call;
 
-        // Calls a snapshot of the listeners; exceptions reach the caller.
-        public void Invoke()
-        {
-            foreach (var call in Listeners.ToArray())
-            {
-                ((UnityAction)call)();
-            }
-        }
-    }
-
-    public class UnityEvent<T0> : UnityEventBase
-    {
-        public void AddListener(UnityAction<T0> call) => Add(call);
-
-        public void RemoveListener(UnityAction<T0> call) => Listeners.Remove(call);
-
-        public void Invoke(T0 arg0)
-        {
-            foreach (var call in Listeners.ToArray())
-            {
-                ((UnityAction<T0>)call)(arg0);
-            }
-        }
+        public void Invoke(T0 arg0) => _listeners?.Invoke(arg0);
     }
 }

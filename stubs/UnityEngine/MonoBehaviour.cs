@@ -6,214 +6,101 @@ using System.Reflection;
 
 namespace UnityEngine
 {
-    public class MonoBehaviour : Behaviour
+    public class MonoBehaviour : Component
     {
-        internal enum Message
-        {
-            Awake,
-            OnEnable,
-            Start,
-            Update,
-            LateUpdate,
-            OnDisable,
-            OnDestroy,
-        }
-
-        private sealed class Routine
-        {
-            public MonoBehaviour Owner;
-            public IEnumerator Body;
-            public int StartFrame;
-            public bool Done;
-        }
-
         // Every live behaviour, in creation order.
         internal static readonly List<MonoBehaviour> Live = new List<MonoBehaviour>();
-        private static readonly List<Routine> s_routines = new List<Routine>();
-        private static readonly Dictionary<Type, MethodInfo[]> s_messages = new Dictionary<Type, MethodInfo[]>();
-        private static readonly string[] s_messageNames = Enum.GetNames(typeof(Message));
+        internal static readonly List<(MonoBehaviour Owner, IEnumerator Body, int StartFrame)> Routines =
+            new List<(MonoBehaviour, IEnumerator, int)>();
+        private static readonly Dictionary<(Type, string), MethodInfo> s_messages = new Dictionary<(Type, string), MethodInfo>();
 
-        internal bool m_Awoken;
-        internal bool m_EnableCalled;
-        internal bool m_Started;
+        private bool _awoken;
         private bool _destroyCalled;
 
-        // True between OnEnable and OnDisable: the object is active and the behaviour enabled.
-        internal bool IsRunning => m_EnableCalled && !m_Destroyed;
-
-        internal override void OnEnabledChanged() => RefreshState();
+        // True between OnEnable and OnDisable: the object is active in hierarchy.
+        internal bool m_Enabled;
+        internal bool m_Started;
 
         internal void RefreshState()
         {
-            if (m_Destroyed || m_GameObject is null || m_GameObject.Destroying)
+            bool active = gameObject.activeInHierarchy;
+            if (active && !_awoken)
             {
-                return;
+                _awoken = true;
+                Send("Awake");
+                active = gameObject.activeInHierarchy;
             }
-            bool active = m_GameObject.activeInHierarchy;
-            if (active && !m_Awoken)
+            if (active != m_Enabled)
             {
-                m_Awoken = true;
-                Send(Message.Awake);
-                if (m_Destroyed || m_GameObject.Destroying)
-                {
-                    return;
-                }
-                active = m_GameObject.activeInHierarchy;
-            }
-            bool wanted = active && m_Enabled;
-            if (wanted && !m_EnableCalled)
-            {
-                m_EnableCalled = true;
-                Send(Message.OnEnable);
-            }
-            else if (!wanted && m_EnableCalled)
-            {
-                m_EnableCalled = false;
-                Send(Message.OnDisable);
-            }
-            if (!active)
-            {
-                StopRoutines();
-            }
-        }
-
-        internal void RunDisable()
-        {
-            if (m_EnableCalled)
-            {
-                m_EnableCalled = false;
-                Send(Message.OnDisable);
+                m_Enabled = active;
+                Send(active ? "OnEnable" : "OnDisable");
             }
         }
 
         internal void RunDestroy()
         {
-            StopRoutines();
-            if (m_Awoken && !_destroyCalled)
+            if (_awoken && !_destroyCalled)
             {
                 _destroyCalled = true;
-                Send(Message.OnDestroy);
+                Send("OnDestroy");
             }
         }
 
         // Calls the named message if the type declares it; errors are logged, as Unity does.
-        internal void Send(Message message)
+        internal void Send(string message)
         {
-            var method = MessagesOf(GetType())[(int)message];
-            if (method == null)
+            var type = GetType();
+            if (!s_messages.TryGetValue((type, message), out var method))
             {
-                return;
+                for (var t = type; method == null && t != typeof(MonoBehaviour); t = t.BaseType)
+                {
+                    method = t.GetMethod(message, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null);
+                }
+                s_messages[(type, message)] = method;
             }
             try
             {
-                var result = method.Invoke(this, null);
-                if (message == Message.Start && result is IEnumerator routine)
-                {
-                    StartCoroutine(routine);
-                }
+                method?.Invoke(this, null);
             }
             catch (TargetInvocationException e)
             {
-                Debug.LogException(e.InnerException ?? e, $"{message} of {GetType().Name} on '{name}'");
+                Console.Error.WriteLine($"Exception in {message} of {type.Name} on '{name}': {e.InnerException}");
             }
         }
 
-        private static MethodInfo[] MessagesOf(Type type)
+        // The first step runs now; each later step runs once a frame while the object is active.
+        // Yielded values all wait one frame.
+        public void StartCoroutine(IEnumerator routine)
         {
-            if (s_messages.TryGetValue(type, out var methods))
+            if (Step(this, routine))
             {
-                return methods;
-            }
-            methods = new MethodInfo[s_messageNames.Length];
-            const BindingFlags Flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
-            for (int i = 0; i < methods.Length; i++)
-            {
-                for (var t = type; t != null && t != typeof(MonoBehaviour); t = t.BaseType)
-                {
-                    methods[i] = t.GetMethod(s_messageNames[i], Flags, null, Type.EmptyTypes, null);
-                    if (methods[i] != null)
-                    {
-                        break;
-                    }
-                }
-            }
-            s_messages[type] = methods;
-            return methods;
-        }
-
-        // The first step runs now; each later step runs once a frame. Yielded values all wait one frame.
-        public Coroutine StartCoroutine(IEnumerator routine)
-        {
-            if (routine == null)
-            {
-                throw new NullReferenceException("StartCoroutine: routine is null.");
-            }
-            if (m_Destroyed || m_GameObject is null || !m_GameObject.activeInHierarchy)
-            {
-                Debug.LogError($"Coroutine couldn't be started because the game object '{name}' is inactive!");
-                return null;
-            }
-            var entry = new Routine { Owner = this, Body = routine, StartFrame = Time.frameCount };
-            if (Step(entry))
-            {
-                s_routines.Add(entry);
-            }
-            return new Coroutine();
-        }
-
-        internal void StopRoutines()
-        {
-            foreach (var entry in s_routines)
-            {
-                if (ReferenceEquals(entry.Owner, this))
-                {
-                    entry.Done = true;
-                }
+                Routines.Add((this, routine, Time.frameCount));
             }
         }
 
         internal static void StepCoroutines()
         {
-            foreach (var entry in s_routines.ToArray())
+            foreach (var routine in Routines.ToArray())
             {
-                if (entry.Done || entry.StartFrame == Time.frameCount)
+                if (routine.StartFrame != Time.frameCount
+                    && (!routine.Owner.gameObject.activeInHierarchy || !Step(routine.Owner, routine.Body)))
                 {
-                    continue;
-                }
-                var owner = entry.Owner;
-                if (owner.m_Destroyed || !owner.m_GameObject.activeInHierarchy || !Step(entry))
-                {
-                    entry.Done = true;
+                    Routines.Remove(routine);
                 }
             }
-            s_routines.RemoveAll(entry => entry.Done);
         }
 
-        private static bool Step(Routine entry)
+        private static bool Step(MonoBehaviour owner, IEnumerator body)
         {
             try
             {
-                return entry.Body.MoveNext();
+                return body.MoveNext();
             }
             catch (Exception e)
             {
-                Debug.LogException(e, $"coroutine of {entry.Owner.GetType().Name} on '{entry.Owner.name}'");
+                Console.Error.WriteLine($"Exception in a coroutine of {owner.GetType().Name} on '{owner.name}': {e}");
                 return false;
             }
-        }
-
-        internal static void ResetAll()
-        {
-            Live.Clear();
-            s_routines.Clear();
-        }
-    }
-
-    // Handle returned by StartCoroutine.
-    public sealed class Coroutine
-    {
-        internal Coroutine()
-        {
         }
     }
 }

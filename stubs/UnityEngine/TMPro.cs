@@ -1,6 +1,5 @@
 // Stand-in for the Unity engine's TextMeshPro package (TMPro): text and input fields as plain data.
 using UnityEngine;
-using UnityEngine.Events;
 using UnityEngine.UI;
 
 namespace TMPro
@@ -10,49 +9,39 @@ namespace TMPro
     {
         Left = 1,
         Center = 2,
-        Right = 4,
         Top = 256,
-        Middle = 512,
-        Bottom = 1024,
         TopLeft = Top | Left,
-        TopRight = Top | Right,
-        BottomLeft = Bottom | Left,
-        BottomRight = Bottom | Right,
     }
 
     public enum TextWrappingModes
     {
-        NoWrap = 0,
-        Normal = 1,
+        NoWrap,
+        Normal,
     }
 
     public enum TextOverflowModes
     {
-        Overflow = 0,
-        Ellipsis = 1,
-        Truncate = 2,
+        Ellipsis,
     }
 
     public abstract class TMP_Text : Graphic
     {
         public string text { get; set; } = string.Empty;
 
-        public float fontSize { get; set; } = 36f;
+        public float fontSize { get; set; }
 
-        public float fontSizeMin { get; set; } = 18f;
+        public float fontSizeMin { get; set; }
 
-        public float fontSizeMax { get; set; } = 72f;
+        public float fontSizeMax { get; set; }
 
-        public bool enableAutoSizing { get; set; }
+        public TextAlignmentOptions alignment { get; set; }
 
-        public TextAlignmentOptions alignment { get; set; } = TextAlignmentOptions.TopLeft;
+        public TextWrappingModes textWrappingMode { get; set; }
 
-        public TextWrappingModes textWrappingMode { get; set; } = TextWrappingModes.Normal;
-
-        public TextOverflowModes overflowMode { get; set; } = TextOverflowModes.Overflow;
+        public TextOverflowModes overflowMode { get; set; }
 
         // Nothing is laid out, so the text has no measured size.
-        public Bounds textBounds => new Bounds(Vector3.zero, Vector3.zero);
+        public Bounds textBounds => default;
     }
 
     public class TextMeshProUGUI : TMP_Text
@@ -61,19 +50,7 @@ namespace TMPro
 
     public class TMP_InputField : Selectable
     {
-        public class SubmitEvent : UnityEvent<string>
-        {
-        }
-
         public string text { get; set; } = string.Empty;
-
-        public TMP_Text textComponent { get; set; }
-
-        public int characterLimit { get; set; }
-
-        public SubmitEvent onEndEdit { get; set; } = new SubmitEvent();
-
-        public SubmitEvent onSubmit { get; set; } = new SubmitEvent();
 
         public int caretPosition { get; set; }
 

@@ -1,17 +1,16 @@
-// Stand-in for the Unity engine: UnityEngine.UI components as plain data (no drawing, no layout);
-// Button and Toggle react to OnPointerClick.
-using UnityEngine.EventSystems;
+// Stand-in for the Unity engine: UnityEngine.UI components as plain data (no drawing, no layout,
+// no input).
 using UnityEngine.Events;
 
 namespace UnityEngine.UI
 {
-    public abstract class Graphic : UIBehaviour
+    public abstract class Graphic : MonoBehaviour
     {
         public Color color { get; set; } = Color.white;
 
         public Material material { get; set; }
 
-        public bool raycastTarget { get; set; } = true;
+        public bool raycastTarget { get; set; }
 
         public RectTransform rectTransform => transform as RectTransform;
     }
@@ -23,54 +22,34 @@ namespace UnityEngine.UI
         public bool preserveAspect { get; set; }
     }
 
-    public class Shadow : UIBehaviour
+    public class Outline : MonoBehaviour
     {
-        public Color effectColor { get; set; } = new Color(0f, 0f, 0f, 0.5f);
+        public bool enabled { get; set; } = true;
 
-        public Vector2 effectDistance { get; set; } = new Vector2(1f, -1f);
+        public Color effectColor { get; set; }
     }
 
-    public class Outline : Shadow
-    {
-    }
-
-    public class Selectable : UIBehaviour
+    public class Selectable : MonoBehaviour
     {
         public bool interactable { get; set; } = true;
 
         public Graphic targetGraphic { get; set; }
 
-        public virtual void Select()
+        public void Select()
         {
         }
     }
 
-    public class Button : Selectable, IPointerClickHandler
+    public class Button : Selectable
     {
-        public class ButtonClickedEvent : UnityEvent
-        {
-        }
-
-        public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();
-
-        public virtual void OnPointerClick(PointerEventData eventData)
-        {
-            if (isActiveAndEnabled && interactable)
-            {
-                onClick.Invoke();
-            }
-        }
+        public UnityEvent onClick { get; } = new UnityEvent();
     }
 
-    public class Toggle : Selectable, IPointerClickHandler
+    public class Toggle : Selectable
     {
-        public class ToggleEvent : UnityEvent<bool>
-        {
-        }
-
         private bool _isOn;
 
-        public ToggleEvent onValueChanged { get; set; } = new ToggleEvent();
+        public UnityEvent<bool> onValueChanged { get; } = new UnityEvent<bool>();
 
         public Graphic graphic { get; set; }
 
@@ -80,24 +59,15 @@ namespace UnityEngine.UI
             get => _isOn;
             set
             {
-                if (_isOn == value)
+                if (_isOn != value)
                 {
-                    return;
+                    _isOn = value;
+                    onValueChanged.Invoke(value);
                 }
-                _isOn = value;
-                onValueChanged.Invoke(value);
             }
         }
 
         public void SetIsOnWithoutNotify(bool value) => _isOn = value;
-
-        public virtual void OnPointerClick(PointerEventData eventData)
-        {
-            if (isActiveAndEnabled && interactable)
-            {
-                isOn = !isOn;
-            }
-        }
     }
 
     public class InputField : Selectable
@@ -115,41 +85,36 @@ namespace UnityEngine.UI
         }
     }
 
-    public class LayoutElement : UIBehaviour
+    public class LayoutElement : MonoBehaviour
     {
         public bool ignoreLayout { get; set; }
 
-        public float minWidth { get; set; } = -1f;
+        public float minWidth { get; set; }
 
-        public float minHeight { get; set; } = -1f;
+        public float minHeight { get; set; }
 
-        public float preferredWidth { get; set; } = -1f;
+        public float preferredWidth { get; set; }
 
-        public float preferredHeight { get; set; } = -1f;
+        public float preferredHeight { get; set; }
 
-        public float flexibleWidth { get; set; } = -1f;
-
-        public float flexibleHeight { get; set; } = -1f;
+        public float flexibleWidth { get; set; }
     }
 
-    public abstract class LayoutGroup : UIBehaviour
+    public abstract class HorizontalOrVerticalLayoutGroup : MonoBehaviour
     {
-        public RectOffset padding { get; set; } = new RectOffset();
+        public RectOffset padding { get; set; }
 
-        public TextAnchor childAlignment { get; set; } = TextAnchor.UpperLeft;
-    }
+        public TextAnchor childAlignment { get; set; }
 
-    public abstract class HorizontalOrVerticalLayoutGroup : LayoutGroup
-    {
         public float spacing { get; set; }
 
-        public bool childControlWidth { get; set; } = true;
+        public bool childControlWidth { get; set; }
 
-        public bool childControlHeight { get; set; } = true;
+        public bool childControlHeight { get; set; }
 
-        public bool childForceExpandWidth { get; set; } = true;
+        public bool childForceExpandWidth { get; set; }
 
-        public bool childForceExpandHeight { get; set; } = true;
+        public bool childForceExpandHeight { get; set; }
     }
 
     public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup
@@ -160,13 +125,12 @@ namespace UnityEngine.UI
     {
     }
 
-    public class ContentSizeFitter : UIBehaviour
+    public class ContentSizeFitter : MonoBehaviour
     {
         public enum FitMode
         {
-            Unconstrained = 0,
-            MinSize = 1,
-            PreferredSize = 2,
+            Unconstrained,
+            PreferredSize,
         }
 
         public FitMode horizontalFit { get; set; }
@@ -181,43 +145,23 @@ namespace UnityEngine.UI
         }
     }
 
-    public class ScrollRect : UIBehaviour
+    public class ScrollRect : MonoBehaviour
     {
         public RectTransform content { get; set; }
 
         public RectTransform viewport { get; set; }
 
-        public bool horizontal { get; set; } = true;
+        public bool horizontal { get; set; }
 
-        public bool vertical { get; set; } = true;
-
-        public float scrollSensitivity { get; set; } = 1f;
+        public bool vertical { get; set; }
     }
 
-    public class Mask : UIBehaviour
+    public class CanvasScaler : MonoBehaviour
     {
-        public bool showMaskGraphic { get; set; } = true;
+        public float scaleFactor { get; set; }
     }
 
-    public class RectMask2D : UIBehaviour
-    {
-    }
-
-    public class CanvasScaler : UIBehaviour
-    {
-        public enum ScaleMode
-        {
-            ConstantPixelSize = 0,
-            ScaleWithScreenSize = 1,
-            ConstantPhysicalSize = 2,
-        }
-
-        public ScaleMode uiScaleMode { get; set; }
-
-        public float scaleFactor { get; set; } = 1f;
-    }
-
-    public class GraphicRaycaster : UIBehaviour
+    public class GraphicRaycaster : MonoBehaviour
     {
     }
 }

@@ -6,14 +6,10 @@ using UnityEngine;
 public class Container : MonoBehaviour
 {
     public string m_name = "Container";
-    public Sprite m_bkg;
-    public int m_width = 4;
-    public int m_height = 2;
     public bool m_checkGuardStone = true;
     public ZNetView m_rootObjectOverride;
 
-    public Inventory m_inventory;
-
+    private Inventory m_inventory;
     private ZNetView m_nview;
     private bool m_loading;
     private bool m_loadedOnce;
@@ -22,18 +18,15 @@ public class Container : MonoBehaviour
     [MethodImpl(MethodImplOptions.NoInlining)]
     private void Awake()
     {
-        m_nview = m_rootObjectOverride != null ? m_rootObjectOverride : GetComponent<ZNetView>();
-        m_inventory = new Inventory(m_name, m_bkg, m_width, m_height);
+        m_nview = GetComponent<ZNetView>();
+        m_inventory = new Inventory(m_name, null, 4, 2);
         m_inventory.m_onChanged += OnContainerChanged;
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     private void Update()
     {
-        if (m_nview != null && m_nview.IsValid())
-        {
-            Load();
-        }
+        Load();
     }
 
     public Inventory GetInventory()
@@ -44,20 +37,10 @@ public class Container : MonoBehaviour
     [MethodImpl(MethodImplOptions.NoInlining)]
     public string GetHoverText()
     {
-        int count = m_inventory != null ? m_inventory.GetAllItems().Sum(item => item.m_stack) : 0;
+        int count = m_inventory.GetAllItems().Sum(item => item.m_stack);
         string text = m_name + "\n" + (count == 0 ? "$piece_container_empty" : count + " $piece_container_items")
             + "\n[E] $piece_container_open";
         return Localization.instance.Localize(text);
-    }
-
-    public string GetHoverName()
-    {
-        return Localization.instance.Localize(m_name);
-    }
-
-    public bool IsInUse()
-    {
-        return m_nview != null && m_nview.IsValid() && m_nview.GetZDO().GetInt(ZDOVars.s_inUse) == 1;
     }
 
     public void SetInUse(bool inUse)
@@ -68,22 +51,16 @@ public class Container : MonoBehaviour
         }
     }
 
+    // The owner keeps the items in the ZDO whenever they change (except while loading them).
     private void OnContainerChanged()
     {
-        if (m_loading || m_nview == null || !m_nview.IsValid() || !m_nview.IsOwner())
+        if (!m_loading && m_nview != null && m_nview.IsOwner())
         {
-            return;
+            ZPackage pkg = new ZPackage();
+            m_inventory.Save(pkg);
+            m_lastData = pkg.GetArray();
+            m_nview.GetZDO().Set(ZDOVars.s_items, m_lastData);
         }
-        Save();
-    }
-
-    private void Save()
-    {
-        ZPackage pkg = new ZPackage();
-        m_inventory.Save(pkg);
-        byte[] data = pkg.GetArray();
-        m_nview.GetZDO().Set(ZDOVars.s_items, data);
-        m_lastData = data;
     }
 
     // Restores the items stored in the ZDO when they differ from what was last loaded or
@@ -96,28 +73,15 @@ public class Container : MonoBehaviour
             return false;
         }
         byte[] data = m_nview.GetZDO().GetByteArray(ZDOVars.s_items) ?? new byte[0];
-        if (m_loadedOnce && m_lastData != null && data.SequenceEqual(m_lastData))
+        if (m_loadedOnce && data.SequenceEqual(m_lastData))
         {
             return false;
         }
         m_loadedOnce = true;
         m_lastData = data;
         m_loading = true;
-        try
-        {
-            if (data.Length == 0)
-            {
-                m_inventory.RemoveAll();
-            }
-            else
-            {
-                m_inventory.Load(new ZPackage(data));
-            }
-        }
-        finally
-        {
-            m_loading = false;
-        }
+        m_inventory.Load(new ZPackage(data));
+        m_loading = false;
         return true;
     }
 }

@@ -15,16 +15,12 @@ public class InventoryGui : MonoBehaviour
     public TMP_Text m_containerWeight;
 
     private Container m_currentContainer;
-    private bool m_visible;
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     private void Awake()
     {
         instance = this;
-        if (GetComponentInParent<Canvas>() == null)
-        {
-            gameObject.AddComponent<Canvas>();
-        }
+        gameObject.AddComponent<Canvas>();
         // The chest panel, as the game's prefab has it: background, title, buttons, weight.
         m_container = GuiParts.Child(transform, "Container");
         m_container.gameObject.SetActive(false);
@@ -46,25 +42,11 @@ public class InventoryGui : MonoBehaviour
     [MethodImpl(MethodImplOptions.NoInlining)]
     private void Update()
     {
-        if (m_currentContainer == null)
-        {
-            return;
-        }
-        if (!m_currentContainer.gameObject.activeInHierarchy)
-        {
-            Hide();
-            return;
-        }
-        Inventory inventory = m_currentContainer.GetInventory();
-        if (inventory != null && m_containerWeight != null)
-        {
-            m_containerWeight.text = inventory.NrOfItems() + "/" + (inventory.GetWidth() * inventory.GetHeight());
-        }
     }
 
     public static bool IsVisible()
     {
-        return instance != null && instance.m_visible;
+        return instance != null && instance.IsContainerOpen();
     }
 
     public bool IsContainerOpen()
@@ -75,25 +57,18 @@ public class InventoryGui : MonoBehaviour
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void Show(Container container, int activeGroup = 1)
     {
-        if (m_currentContainer != null && m_currentContainer != container)
+        if (m_currentContainer != null)
         {
             m_currentContainer.SetInUse(false);
         }
-        m_visible = true;
         m_currentContainer = container;
-        if (container == null)
-        {
-            m_container.gameObject.SetActive(false);
-            return;
-        }
         m_container.gameObject.SetActive(true);
-        m_containerName.text = Localization.instance.Localize(container.GetInventory().GetName());
+        m_containerName.text = Localization.instance.Localize(container.m_name);
         container.SetInUse(true);
     }
 
     public void Hide()
     {
-        m_visible = false;
         if (m_currentContainer != null)
         {
             m_currentContainer.SetInUse(false);
@@ -110,7 +85,7 @@ internal static class GuiParts
     {
         GameObject go = new GameObject(name, typeof(RectTransform));
         go.transform.SetParent(parent, false);
-        return go.transform as RectTransform ?? go.GetComponent<RectTransform>();
+        return (RectTransform)go.transform;
     }
 
     public static TextMeshProUGUI Text(Transform parent, string name, string text)

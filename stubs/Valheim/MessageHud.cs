@@ -6,8 +6,7 @@ public class MessageHud : MonoBehaviour
 {
     public enum MessageType
     {
-        TopLeft = 1,
-        Center = 2
+        Center
     }
 
     public static MessageHud instance;
@@ -25,13 +24,8 @@ public class MessageHud : MonoBehaviour
         }
     }
 
-    public void ShowMessage(MessageType type, string text, int amount = 0, Sprite icon = null, bool notifyPlayer = false, bool showText = false)
+    public void ShowMessage(MessageType type, string text, int amount, Sprite icon, bool notifyPlayer, bool showText)
     {
-        string shown = Localization.instance.Localize(text);
-        if (amount > 1)
-        {
-            shown += " x" + amount;
-        }
-        Console.Out.WriteLine("[Message " + type + "] " + shown);
+        Console.WriteLine("[Message " + type + "] " + Localization.instance.Localize(text));
     }
 }

@@ -9,10 +9,14 @@ public class ObjectDB : MonoBehaviour
     // Item prefabs: inactive GameObjects with an ItemDrop, named by item type.
     public List<GameObject> m_items = new List<GameObject>();
 
+    // Points each prefab's item data at the prefab.
     private void Awake()
     {
         instance = this;
-        UpdateRegisters();
+        foreach (GameObject prefab in m_items)
+        {
+            prefab.GetComponent<ItemDrop>().m_itemData.m_dropPrefab = prefab;
+        }
     }
 
     private void OnDestroy()
@@ -23,40 +27,8 @@ public class ObjectDB : MonoBehaviour
         }
     }
 
-    // Points each prefab's item data at the prefab; call again after adding prefabs late.
-    public void UpdateRegisters()
-    {
-        foreach (GameObject prefab in m_items)
-        {
-            ItemDrop drop = prefab != null ? prefab.GetComponent<ItemDrop>() : null;
-            if (drop != null)
-            {
-                drop.m_itemData.m_dropPrefab = prefab;
-            }
-        }
-    }
-
     public GameObject GetItemPrefab(string name)
     {
-        foreach (GameObject prefab in m_items)
-        {
-            if (prefab != null && prefab.name == name)
-            {
-                return prefab;
-            }
-        }
-        return null;
-    }
-
-    public GameObject GetItemPrefab(int hash)
-    {
-        foreach (GameObject prefab in m_items)
-        {
-            if (prefab != null && prefab.name.GetStableHashCode() == hash)
-            {
-                return prefab;
-            }
-        }
-        return null;
+        return m_items.Find(prefab => prefab.name == name);
     }
 }

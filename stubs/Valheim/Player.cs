@@ -1,21 +1,11 @@
-// Stand-in for the game's Player (the local player: id, name, messages).
+// Stand-in for the game's Player (the local player: id and messages).
 using UnityEngine;
 
 public class Player : MonoBehaviour
 {
-    public static Player m_localPlayer;
-
     // Set by the host.
-    public long m_playerID = 100001L;
-    public string m_playerName = "Player";
-
-    private void Awake()
-    {
-        if (m_localPlayer == null)
-        {
-            m_localPlayer = this;
-        }
-    }
+    public static Player m_localPlayer;
+    public long m_playerID;
 
     private void OnDestroy()
     {
@@ -30,16 +20,11 @@ public class Player : MonoBehaviour
         return m_playerID;
     }
 
-    public string GetPlayerName()
-    {
-        return m_playerName;
-    }
-
-    public void Message(MessageHud.MessageType type, string msg, int amount = 0, Sprite icon = null)
+    public void Message(MessageHud.MessageType type, string msg)
     {
         if (MessageHud.instance != null)
         {
-            MessageHud.instance.ShowMessage(type, msg, amount, icon);
+            MessageHud.instance.ShowMessage(type, msg, 0, null, false, false);
         }
     }
 }

@@ -15,8 +15,8 @@ public class TextInput : MonoBehaviour
 
     public GameObject m_panel;
     public TMP_InputField m_inputField;
-    public TMP_Text m_topic;
 
+    private TMP_Text m_topic;
     private TextReceiver m_queuedSign;
     private int m_charLimit;
 
@@ -39,7 +39,7 @@ public class TextInput : MonoBehaviour
 
     public static bool IsVisible()
     {
-        return instance != null && instance.m_panel != null && instance.m_panel.activeSelf;
+        return instance != null && instance.m_panel.activeSelf;
     }
 
     public void RequestText(TextReceiver sign, string topic, int charLimit)
@@ -51,23 +51,12 @@ public class TextInput : MonoBehaviour
         m_panel.SetActive(true);
     }
 
-    // The game's Enter: the receiver gets the text, and the dialog closes (first, so the
-    // receiver may open it again).
+    // The game's Enter: the dialog closes (first, so the receiver may open it again) and the
+    // receiver gets the text, cut to the limit.
     public void OnEnter()
     {
-        string text = m_inputField.text ?? string.Empty;
-        if (m_charLimit > 0 && text.Length > m_charLimit)
-        {
-            text = text.Substring(0, m_charLimit);
-        }
-        TextReceiver sign = m_queuedSign;
-        Hide();
-        sign?.SetText(text);
-    }
-
-    public void Hide()
-    {
-        m_queuedSign = null;
+        string text = m_inputField.text;
         m_panel.SetActive(false);
+        m_queuedSign.SetText(text.Length > m_charLimit ? text.Substring(0, m_charLimit) : text);
     }
 }

@@ -1,10 +1,6 @@
 // Stand-in for the game's ZDOID struct (network object id: creator session + counter).
-using System;
-
-public struct ZDOID : IEquatable<ZDOID>
+public struct ZDOID
 {
-    public static readonly ZDOID None = new ZDOID(0L, 0u);
-
     public ZDOID(long userID, uint id)
     {
         UserID = userID;
@@ -17,32 +13,27 @@ public struct ZDOID : IEquatable<ZDOID>
 
     public bool IsNone()
     {
-        return UserID == 0L && ID == 0u;
-    }
-
-    public bool Equals(ZDOID other)
-    {
-        return UserID == other.UserID && ID == other.ID;
+        return this == default(ZDOID);
     }
 
     public override bool Equals(object obj)
     {
-        return obj is ZDOID other && Equals(other);
+        return obj is ZDOID other && this == other;
     }
 
     public override int GetHashCode()
     {
-        return UserID.GetHashCode() ^ ((int)ID * 486187739);
+        return UserID.GetHashCode() ^ ID.GetHashCode();
     }
 
     public static bool operator ==(ZDOID a, ZDOID b)
     {
-        return a.Equals(b);
+        return a.UserID == b.UserID && a.ID == b.ID;
     }
 
     public static bool operator !=(ZDOID a, ZDOID b)
     {
-        return !a.Equals(b);
+        return !(a == b);
     }
 
     public override string ToString()

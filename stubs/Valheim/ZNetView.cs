@@ -11,17 +11,16 @@ public class ZNetView : MonoBehaviour
     public ZDO m_zdo;
 
     private bool m_destroyed;
-    private readonly Dictionary<string, Action<long, object[]>> m_functions = new Dictionary<string, Action<long, object[]>>();
+    internal readonly Dictionary<string, Action<long, object[]>> m_functions = new Dictionary<string, Action<long, object[]>>();
 
     private void Awake()
     {
         if (m_zdo == null && ZDOMan.instance != null)
         {
-            m_zdo = ZDOMan.instance.CreateNewZDO(transform.position, GetPrefabName().GetStableHashCode());
+            m_zdo = ZDOMan.instance.CreateNewZDO(transform.position, name.GetStableHashCode());
         }
         if (m_zdo != null)
         {
-            ZDOMan.instance?.AddZDO(m_zdo);
             s_views[m_zdo.m_uid] = this;
         }
     }
@@ -55,66 +54,23 @@ public class ZNetView : MonoBehaviour
         return IsValid() && m_zdo.IsOwner();
     }
 
-    public bool HasOwner()
-    {
-        return IsValid() && m_zdo.HasOwner();
-    }
-
-    public void ClaimOwnership()
-    {
-        if (IsValid())
-        {
-            m_zdo.SetOwner(ZDOMan.GetSessionID());
-        }
-    }
-
-    public string GetPrefabName()
-    {
-        string name = gameObject.name ?? string.Empty;
-        int clone = name.IndexOf("(Clone)", StringComparison.Ordinal);
-        return (clone >= 0 ? name.Substring(0, clone) : name).Trim();
-    }
-
     public void Register(string name, Action<long> f)
     {
-        m_functions[name] = RpcArgs.Wrap(name, f);
+        m_functions[name] = (sender, args) => f(sender);
     }
 
     public void Register<T>(string name, Action<long, T> f)
     {
-        m_functions[name] = RpcArgs.Wrap(name, f);
+        m_functions[name] = (sender, args) => f(sender, (T)args[0]);
     }
 
     public void Register<T, U>(string name, Action<long, T, U> f)
     {
-        m_functions[name] = RpcArgs.Wrap(name, f);
-    }
-
-    public void Register<T, U, V>(string name, Action<long, T, U, V> f)
-    {
-        m_functions[name] = RpcArgs.Wrap(name, f);
+        m_functions[name] = (sender, args) => f(sender, (T)args[0], (U)args[1]);
     }
 
     public void Unregister(string name)
     {
         m_functions.Remove(name);
-    }
-
-    public void InvokeRPC(long targetID, string method, params object[] parameters)
-    {
-        if (IsValid() && ZRoutedRpc.instance != null)
-        {
-            ZRoutedRpc.instance.InvokeRoutedRPC(targetID, m_zdo.m_uid, method, parameters);
-        }
-    }
-
-    public void InvokeRPC(string method, params object[] parameters)
-    {
-        InvokeRPC(ZRoutedRpc.Everybody, method, parameters);
-    }
-
-    internal bool TryGetHandler(string method, out Action<long, object[]> handler)
-    {
-        return m_functions.TryGetValue(method, out handler);
     }
 }

@@ -3,6 +3,7 @@
 // ZNet's next Update with that peer's session current, as if it arrived over the network.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 public class ZRoutedRpc
 {
@@ -12,7 +13,8 @@ public class ZRoutedRpc
 
     private readonly bool m_server;
     private readonly Dictionary<string, Action<long, object[]>> m_functions = new Dictionary<string, Action<long, object[]>>();
-    private readonly List<RoutedCall> m_queue = new List<RoutedCall>();
+    private readonly List<(long Sender, long Target, ZDOID TargetZDO, string Method, object[] Args)> m_queue =
+        new List<(long, long, ZDOID, string, object[])>();
 
     public ZRoutedRpc(bool server)
     {
@@ -20,259 +22,85 @@ public class ZRoutedRpc
         instance = this;
     }
 
-    public void Register(string name, Action<long> f)
-    {
-        m_functions[name] = RpcArgs.Wrap(name, f);
-    }
-
+    // A handler's arguments must be of its types (unboxing is strict), like a real deserializer's.
     public void Register<T>(string name, Action<long, T> f)
     {
-        m_functions[name] = RpcArgs.Wrap(name, f);
+        m_functions[name] = (sender, args) => f(sender, (T)args[0]);
     }
 
     public void Register<T, U>(string name, Action<long, T, U> f)
     {
-        m_functions[name] = RpcArgs.Wrap(name, f);
+        m_functions[name] = (sender, args) => f(sender, (T)args[0], (U)args[1]);
     }
 
-    public void Register<T, U, V>(string name, Action<long, T, U, V> f)
-    {
-        m_functions[name] = RpcArgs.Wrap(name, f);
-    }
-
-    public void Unregister(string name)
-    {
-        m_functions.Remove(name);
-    }
-
+    // The local machine when it is the server; there are no other servers here.
     public long GetServerPeerID()
     {
-        if (m_server)
-        {
-            return ZDOMan.GetLocalSessionID();
-        }
-        ZNetPeer server = ZNet.instance != null ? ZNet.instance.FindServerPeer() : null;
-        return server != null ? server.m_uid : 0L;
-    }
-
-    public void InvokeRoutedRPC(string methodName, params object[] parameters)
-    {
-        InvokeRoutedRPC(Everybody, ZDOID.None, methodName, parameters);
+        return m_server ? ZDOMan.GetLocalSessionID() : 0L;
     }
 
     public void InvokeRoutedRPC(long targetPeerID, string methodName, params object[] parameters)
     {
-        InvokeRoutedRPC(targetPeerID, ZDOID.None, methodName, parameters);
+        InvokeRoutedRPC(targetPeerID, default(ZDOID), methodName, parameters);
     }
 
+    // To everybody: queued for every other session and run at once for the sender. To the
+    // sender itself: run at once. To another session: queued.
     public void InvokeRoutedRPC(long targetPeerID, ZDOID targetZDO, string methodName, params object[] parameters)
     {
         long sender = ZDOMan.GetSessionID();
-        object[] data = RpcArgs.Snapshot(parameters);
-        if (targetPeerID == Everybody)
+        IEnumerable<long> targets = targetPeerID == Everybody
+            ? ZNet.instance.m_peers.Select(peer => peer.m_uid).Prepend(ZDOMan.GetLocalSessionID())
+            : new[] { targetPeerID };
+        foreach (long target in targets.Where(target => target != sender))
         {
-            foreach (long session in WorldSessions())
-            {
-                if (session != sender)
-                {
-                    m_queue.Add(new RoutedCall(sender, session, targetZDO, methodName, data));
-                }
-            }
-            Dispatch(new RoutedCall(sender, sender, targetZDO, methodName, data));
+            m_queue.Add((sender, target, targetZDO, methodName, Copy(parameters)));
         }
-        else if (targetPeerID == sender)
+        if (targetPeerID == Everybody || targetPeerID == sender)
         {
-            Dispatch(new RoutedCall(sender, sender, targetZDO, methodName, data));
-        }
-        else
-        {
-            m_queue.Add(new RoutedCall(sender, targetPeerID, targetZDO, methodName, data));
+            Dispatch(sender, targetZDO, methodName, Copy(parameters));
         }
     }
 
-    // Called by ZNet.Update: delivers what was queued before this frame, in order.
+    // Called by ZNet.Update: delivers what was queued before, in order, to the sessions that
+    // run the plug-in: the local one, and peers that joined saying so and are still here.
     internal void DeliverQueued()
     {
-        if (m_queue.Count == 0)
-        {
-            return;
-        }
-        RoutedCall[] calls = m_queue.ToArray();
+        var calls = m_queue.ToArray();
         m_queue.Clear();
-        foreach (RoutedCall call in calls)
+        foreach (var call in calls)
         {
-            if (!RunsPlugin(call.Target))
+            if (call.Target == ZDOMan.GetLocalSessionID() || ZNet.instance.m_peers.Any(peer => peer.m_uid == call.Target && peer.m_runsPlugin))
             {
-                continue;
-            }
-            long previous = ZDOMan.SwitchSession(call.Target);
-            try
-            {
-                Dispatch(call);
-            }
-            finally
-            {
-                ZDOMan.SwitchSession(previous);
+                ZNet.instance.RunAs(call.Target, () => Dispatch(call.Sender, call.TargetZDO, call.Method, call.Args));
             }
         }
     }
 
-    private void Dispatch(RoutedCall call)
+    // Each delivery gets its own copy of a package, as if it came over the network.
+    private static object[] Copy(object[] parameters)
     {
-        Action<long, object[]> handler;
-        if (call.TargetZDO.IsNone())
+        return parameters.Select(value => value is ZPackage package ? new ZPackage(package.GetArray()) : value).ToArray();
+    }
+
+    private void Dispatch(long sender, ZDOID targetZDO, string method, object[] args)
+    {
+        Action<long, object[]> handler = null;
+        if (targetZDO.IsNone())
         {
-            if (!m_functions.TryGetValue(call.Method, out handler))
-            {
-                return;
-            }
+            m_functions.TryGetValue(method, out handler);
         }
         else
         {
-            ZNetView view = ZNetView.Find(call.TargetZDO);
-            if (view == null || !view.TryGetHandler(call.Method, out handler))
-            {
-                return;
-            }
+            ZNetView.Find(targetZDO)?.m_functions.TryGetValue(method, out handler);
         }
         try
         {
-            handler(call.Sender, RpcArgs.Materialize(call.Data));
+            handler?.Invoke(sender, args);
         }
         catch (Exception ex)
         {
-            Console.Error.WriteLine("[ZRoutedRpc] " + call.Method + " from " + call.Sender + " to " + call.Target + " failed: " + ex);
+            Console.Error.WriteLine("[ZRoutedRpc] " + method + " from " + sender + " to " + ZDOMan.GetSessionID() + " failed: " + ex);
         }
-    }
-
-    private static IEnumerable<long> WorldSessions()
-    {
-        yield return ZDOMan.GetLocalSessionID();
-        if (ZNet.instance == null)
-        {
-            yield break;
-        }
-        foreach (ZNetPeer peer in ZNet.instance.AllPeers())
-        {
-            yield return peer.m_uid;
-        }
-    }
-
-    // The local machine runs the plug-in; a peer only if it joined saying so and is still here.
-    private static bool RunsPlugin(long session)
-    {
-        if (session == ZDOMan.GetLocalSessionID())
-        {
-            return true;
-        }
-        ZNetPeer peer = ZNet.instance != null ? ZNet.instance.GetPeer(session) : null;
-        return peer != null && peer.m_runsPlugin;
-    }
-
-    private sealed class RoutedCall
-    {
-        public RoutedCall(long sender, long target, ZDOID targetZDO, string method, object[] data)
-        {
-            Sender = sender;
-            Target = target;
-            TargetZDO = targetZDO;
-            Method = method;
-            Data = data;
-        }
-
-        public long Sender { get; }
-        public long Target { get; }
-        public ZDOID TargetZDO { get; }
-        public string Method { get; }
-        public object[] Data { get; }
-    }
-}
-
-// Turns typed handlers into (sender, arguments) delegates, and copies arguments the way
-// the network would: a ZPackage or byte[] reaches every handler as its own copy.
-internal static class RpcArgs
-{
-    private sealed class PackageBytes
-    {
-        public byte[] Bytes;
-    }
-
-    public static object[] Snapshot(object[] parameters)
-    {
-        parameters = parameters ?? new object[0];
-        object[] data = new object[parameters.Length];
-        for (int i = 0; i < parameters.Length; i++)
-        {
-            object value = parameters[i];
-            if (value is ZPackage package)
-            {
-                value = new PackageBytes { Bytes = package.GetArray() };
-            }
-            else if (value is byte[] bytes)
-            {
-                value = bytes.Clone();
-            }
-            data[i] = value;
-        }
-        return data;
-    }
-
-    public static object[] Materialize(object[] data)
-    {
-        object[] args = new object[data.Length];
-        for (int i = 0; i < data.Length; i++)
-        {
-            object value = data[i];
-            if (value is PackageBytes package)
-            {
-                value = new ZPackage(package.Bytes);
-            }
-            else if (value is byte[] bytes)
-            {
-                value = bytes.Clone();
-            }
-            args[i] = value;
-        }
-        return args;
-    }
-
-    public static Action<long, object[]> Wrap(string name, Action<long> f)
-    {
-        return (sender, args) => f(sender);
-    }
-
-    public static Action<long, object[]> Wrap<T>(string name, Action<long, T> f)
-    {
-        return (sender, args) => f(sender, Get<T>(name, args, 0));
-    }
-
-    public static Action<long, object[]> Wrap<T, U>(string name, Action<long, T, U> f)
-    {
-        return (sender, args) => f(sender, Get<T>(name, args, 0), Get<U>(name, args, 1));
-    }
-
-    public static Action<long, object[]> Wrap<T, U, V>(string name, Action<long, T, U, V> f)
-    {
-        return (sender, args) => f(sender, Get<T>(name, args, 0), Get<U>(name, args, 1), Get<V>(name, args, 2));
-    }
-
-    // Strict, like a real deserializer: the argument must be of the handler's type.
-    private static T Get<T>(string name, object[] args, int index)
-    {
-        if (index >= args.Length)
-        {
-            throw new ArgumentException("RPC " + name + ": argument " + index + " is missing");
-        }
-        object value = args[index];
-        if (value is T typed)
-        {
-            return typed;
-        }
-        if (value == null && default(T) == null)
-        {
-            return default(T);
-        }
-        throw new InvalidCastException("RPC " + name + ": argument " + index + " is "
-            + (value == null ? "null" : value.GetType().Name) + ", the handler takes " + typeof(T).Name);
     }
 }

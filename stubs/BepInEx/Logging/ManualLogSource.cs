@@ -9,14 +9,12 @@ namespace BepInEx.Logging
     /// </summary>
     public class ManualLogSource
     {
-        private static readonly object ConsoleLock = new object();
+        private readonly string _sourceName;
 
         public ManualLogSource(string sourceName)
         {
-            SourceName = sourceName;
+            _sourceName = sourceName;
         }
-
-        public string SourceName { get; }
 
         public void LogInfo(object data) => Write("Info", data);
 
@@ -26,16 +24,6 @@ namespace BepInEx.Logging
 
         public void LogDebug(object data) => Write("Debug", data);
 
-        public void LogMessage(object data) => Write("Message", data);
-
-        private void Write(string level, object data)
-        {
-            string line = $"[{level,-7}:{SourceName}] {data}";
-            lock (ConsoleLock)
-            {
-                Console.Out.WriteLine(line);
-                Console.Out.Flush();
-            }
-        }
+        private void Write(string level, object data) => Console.WriteLine($"[{level,-7}:{_sourceName}] {data}");
     }
 }
