@@ -65,3 +65,32 @@ public class RangeConfigTests() : GameTest("[Routing]\nRangeMeters = 3\n")
         Assert.Equal(10, Count("A", "CopperOre"));
     }
 }
+
+public class OldCoreTests() : GameTest(LoadBesideOldCore())
+{
+    private static readonly HarmonyLib.Harmony OldCore = new("tests.old-core");
+
+    // The Core that the game happened to load first reports an older version.
+    private static string LoadBesideOldCore()
+    {
+        OldCore.Patch(HarmonyLib.AccessTools.Method(typeof(SmartContainerRoutingPlugin), "ReadCoreVersion"),
+            prefix: new HarmonyLib.HarmonyMethod(typeof(OldCoreTests), nameof(OldVersion)));
+        return null;
+    }
+
+    private static bool OldVersion(ref string __result)
+    {
+        __result = "0.2.0";
+        return false;
+    }
+
+    [Fact]
+    public void A_plugin_beside_an_old_Core_turns_itself_off_and_says_so_once()
+    {
+        OldCore.UnpatchAll(OldCore.Id);
+        Do("chest A 0 0", "wait 1");
+        Assert.Contains("[Error  :Storage Groups] Storage Groups 0.2.3 is turned off: an old StorageGroups.Core.dll (0.2.0)", Output);
+        Assert.Single(Output.Split("[Message Center] Storage Groups is turned off")[1..]);
+        Assert.Null(Host.Chest("A").GetComponent<ContainerRoutingBehaviour>());
+    }
+}
