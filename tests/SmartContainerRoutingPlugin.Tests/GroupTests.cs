@@ -80,6 +80,11 @@ public class GroupTests : GameTest
         Host.Step(10);
         Assert.Equal("rock", Settings("B").GroupName);
         Assert.Null(Settings("C").GroupName);
+
+        // Deleted elsewhere after the rename: the chest stored the new name and leaves the group.
+        anchor.Set("SCR_Groups", GroupRegistryCodec.Serialize(GroupRegistryMutation.DeleteGroup("Rock", 0).ApplyTo(Registry())));
+        Host.Step(10);
+        Assert.Null(Settings("B").GroupName);
     }
 
     [Fact]

@@ -1,5 +1,6 @@
 using SmartContainerRouting.Core.Model;
 using SmartContainerRouting.Core.Persistence;
+using SmartContainerRouting.Core.Text;
 using SmartContainerRouting.Plugin.Ui;
 
 namespace SmartContainerRouting.Plugin.Persistence
@@ -34,6 +35,12 @@ namespace SmartContainerRouting.Plugin.Persistence
         {
             return zdo.GetString("SCR_Group", string.Empty).Length > 0
                 && zdo.GetString("SCR_GroupId", string.Empty).Length == 0;
+        }
+
+        // A chest of a renamed group still stores the group's old name until it is saved.
+        public static bool StoresOtherName(ZDO zdo, string groupKey)
+        {
+            return GroupNameNormalizer.Normalize(zdo.GetString("SCR_Group", string.Empty)) != groupKey;
         }
 
         private static GroupRegistry LoadedRegistry()

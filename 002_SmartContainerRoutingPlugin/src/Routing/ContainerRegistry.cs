@@ -24,25 +24,13 @@ namespace SmartContainerRouting.Plugin.Routing
             Chests.Remove(chest);
         }
 
-        /// <summary>
-        /// Every loaded chest in the group leaves it. Called right after the deletion is asked for:
-        /// where the server already applied it, a chest of a renamed group still stores the old
-        /// name, so a stored id the registry no longer holds marks it too.
-        /// </summary>
+        /// <summary>Every loaded chest in the group leaves it.</summary>
         public static void ClearGroup(string groupName)
         {
             var key = GroupNameNormalizer.Normalize(groupName);
-            var loaded = GroupRegistryAccess.TryLoad(out var registry);
             foreach (var chest in Chests.ToArray())
             {
-                if (chest == null || !chest.IsValid || key == null || chest.ZdoId is not { } id)
-                {
-                    continue;
-                }
-
-                var storedId = ZDOMan.instance.GetZDO(id).GetString("SCR_GroupId", string.Empty);
-                if (chest.GetSettings().GroupName == key
-                    || loaded && storedId.Length > 0 && registry.GetGroupById(storedId) == null)
+                if (chest != null && chest.IsValid && key != null && chest.GetSettings().GroupName == key)
                 {
                     chest.SetGroup(null);
                 }

@@ -166,6 +166,8 @@ internal static class ContainerRoutingService
 
                     continue;
                 }
+
+                chest.ReconcileGroup(current);
             }
 
             QueueReroute(chest);

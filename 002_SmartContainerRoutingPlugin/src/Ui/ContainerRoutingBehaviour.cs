@@ -321,9 +321,10 @@ namespace SmartContainerRouting.Plugin.Ui
                 }
                 return;
             }
-            // A name stored without an id is re-pinned to its name's
-            // current definition.
-            if (group != null && ContainerZdoStore.LacksGroupId(_nview.GetZDO()))
+            // A name stored without an id, or the old name of a renamed
+            // group, is re-pinned to its name's current definition.
+            if (group != null && (ContainerZdoStore.LacksGroupId(_nview.GetZDO())
+                || ContainerZdoStore.StoresOtherName(_nview.GetZDO(), group)))
             {
                 SetGroup(group);
             }
