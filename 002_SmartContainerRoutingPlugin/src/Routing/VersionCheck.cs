@@ -51,7 +51,7 @@ namespace SmartContainerRouting.Plugin.Routing
                 var running = tracker.RunningTheMod();
                 ModPresence.SendModdedPeers(
                     running.Concat(new[] { self }),
-                    running.ToArray(),
+                    running,
                     tracker.MissingModPastGrace(now).Select(id => (id, tracker.NameOf(id))).ToArray());
             }
         }
