@@ -34,4 +34,12 @@ public class PresenceTests : GameTest
         Do("click Locked", "click Close");
         Assert.Contains("On an outdated Storage Groups: Old.", Print("hover Group"));
     }
+
+    [Fact]
+    public void The_version_check_stays_quiet_once_the_world_has_shut_down()
+    {
+        Do("player 2002 Bob mod 0.2.3", "wait 2", "quit");
+        Host.Step(40);
+        Assert.DoesNotContain("error in the version check", Output);
+    }
 }

@@ -76,7 +76,8 @@ namespace SmartContainerRouting.Plugin.Routing
 
         private static PeerVersionTracker Tracker()
         {
-            if (ZNet.instance != _world)
+            // By reference: a destroyed world compares equal to null under Unity's ==.
+            if (!ReferenceEquals(ZNet.instance, _world))
             {
                 _world = ZNet.instance;
                 _tracker = _world == null ? null : new PeerVersionTracker(SmartContainerRoutingPlugin.PluginVersion);
