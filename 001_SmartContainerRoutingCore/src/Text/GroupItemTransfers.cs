@@ -19,10 +19,7 @@ public static class GroupItemTransfers
     {
         var target = registry.GetGroup(groupName);
         var targetName = target?.Name ?? DisplayNameSanitizer.Sanitize(groupName) ?? groupName;
-        var changing = itemTypes
-            .Distinct(StringComparer.Ordinal)
-            .Where(type => target is null || !target.ItemTypes.Contains(type, StringComparer.Ordinal))
-            .ToList();
+        var changing = GroupItemAdditions.Missing(registry, groupName, itemTypes);
         if (changing.Count == 0)
         {
             return null;
