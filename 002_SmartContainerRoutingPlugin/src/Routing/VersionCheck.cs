@@ -59,19 +59,19 @@ namespace SmartContainerRouting.Plugin.Routing
         /// <summary>A presence beacon: the version the sender runs.</summary>
         public static void Announced(long sender, string version)
         {
-            if (sender != 0L && sender != ZDOMan.GetSessionID())
-            {
-                Tracker()?.Announced(sender, version, Time.unscaledTime);
-            }
+            TrackerFor(sender)?.Announced(sender, version, Time.unscaledTime);
         }
 
         /// <summary>Mod traffic from a peer, which shows it runs some version even without a beacon.</summary>
         public static void SawModTraffic(long sender)
         {
-            if (sender != 0L && sender != ZDOMan.GetSessionID())
-            {
-                Tracker()?.SawUnannouncedModTraffic(sender, Time.unscaledTime);
-            }
+            TrackerFor(sender)?.SawUnannouncedModTraffic(sender, Time.unscaledTime);
+        }
+
+        // Only other players are tracked.
+        private static PeerVersionTracker TrackerFor(long sender)
+        {
+            return sender != 0L && sender != ZDOMan.GetSessionID() ? Tracker() : null;
         }
 
         private static PeerVersionTracker Tracker()
