@@ -220,7 +220,8 @@ namespace SmartContainerRouting.Example
             return piece;
         }
 
-        private static void Put(Container chest, string itemType, int count)
+        /// <summary>Puts items into the chest as the player does, without letting a frame pass.</summary>
+        public static void Put(Container chest, string itemType, int count)
         {
             var prefab = ObjectDB.instance.GetItemPrefab(itemType);
             if (prefab == null || count <= 0)

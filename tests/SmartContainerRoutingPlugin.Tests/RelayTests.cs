@@ -1,3 +1,4 @@
+using SmartContainerRouting.Example;
 using Xunit;
 
 namespace SmartContainerRouting.Plugin.Tests;
@@ -9,14 +10,6 @@ public class RelayTests : GameTest
     {
         OreGroupAtB();
         Do("player 2002 Bob mod 0.2.3", "hold B 2002");
-    }
-
-    // Puts items into A as the player does, without letting a frame pass.
-    private void PutIntoA(int count)
-    {
-        var item = ObjectDB.instance.GetItemPrefab("CopperOre").GetComponent<ItemDrop>().m_itemData.Clone();
-        item.m_stack = count;
-        Host.Chest("A").GetInventory().AddItem(item);
     }
 
     [Fact]
@@ -33,7 +26,7 @@ public class RelayTests : GameTest
     public void A_refused_item_returns_to_its_source_and_the_chest_is_not_asked_again_unchanged()
     {
         BobHoldsB();
-        PutIntoA(10);
+        ExampleHost.Put(Host.Chest("A"), "CopperOre", 10);
         // The chest is locked before the request reaches its holder.
         Zdo("B").Set("SCR_Group", "Locked");
         Zdo("B").Set("SCR_GroupId", "builtin:locked");
@@ -62,7 +55,7 @@ public class RelayTests : GameTest
     public void Shutting_the_game_down_returns_what_is_still_on_its_way()
     {
         BobHoldsB();
-        PutIntoA(10);
+        ExampleHost.Put(Host.Chest("A"), "CopperOre", 10);
         Assert.Equal(0, Count("A", "CopperOre"));
 
         Host.Quit();
@@ -75,7 +68,7 @@ public class RelayTests : GameTest
         BobHoldsB();
         for (var round = 0; round < 3; round++)
         {
-            PutIntoA(1);
+            ExampleHost.Put(Host.Chest("A"), "CopperOre", 1);
             Zdo("B").Set("SCR_Priority", round % 2 == 0);
             Zdo("B").Set("SCR_Group", "Locked");
             Zdo("B").Set("SCR_GroupId", "builtin:locked");
