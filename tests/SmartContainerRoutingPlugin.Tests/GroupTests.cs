@@ -7,6 +7,10 @@ namespace SmartContainerRouting.Plugin.Tests;
 
 public class GroupTests : GameTest
 {
+    // Writes the registry into the world as another machine's change would arrive.
+    private static void Store(GroupRegistry registry) =>
+        GroupRegistryAccess.AnchorZdoProvider().Set("SCR_Groups", GroupRegistryCodec.Serialize(registry));
+
     [Fact]
     public void The_group_popup_changes_the_registry_on_the_server()
     {
@@ -74,15 +78,14 @@ public class GroupTests : GameTest
     {
         OreGroupAtB();
         Do("chest C 9 0", "open C", "click Group", "click +", "type Metal", "close");
-        var anchor = GroupRegistryAccess.AnchorZdoProvider();
-        anchor.Set("SCR_Groups", GroupRegistryCodec.Serialize(GroupRegistryMutation.RenameGroup("Ore", "Rock", 0).ApplyTo(Registry())));
-        anchor.Set("SCR_Groups", GroupRegistryCodec.Serialize(GroupRegistryMutation.DeleteGroup("Metal", 0).ApplyTo(Registry())));
+        Store(GroupRegistryMutation.RenameGroup("Ore", "Rock", 0).ApplyTo(Registry()));
+        Store(GroupRegistryMutation.DeleteGroup("Metal", 0).ApplyTo(Registry()));
         Host.Step(10);
         Assert.Equal("rock", Settings("B").GroupName);
         Assert.Null(Settings("C").GroupName);
 
         // Deleted elsewhere after the rename: the chest stored the new name and leaves the group.
-        anchor.Set("SCR_Groups", GroupRegistryCodec.Serialize(GroupRegistryMutation.DeleteGroup("Rock", 0).ApplyTo(Registry())));
+        Store(GroupRegistryMutation.DeleteGroup("Rock", 0).ApplyTo(Registry()));
         Host.Step(10);
         Assert.Null(Settings("B").GroupName);
     }
@@ -92,8 +95,7 @@ public class GroupTests : GameTest
     {
         OreGroupAtB();
         Do("open B", "click Group", "click Locked", "close");
-        GroupRegistryAccess.AnchorZdoProvider().Set("SCR_Groups",
-            GroupRegistryCodec.Serialize(new GroupRegistry(Registry().Groups.Where(group => !BuiltInGroups.IsLocked(group)))));
+        Store(new GroupRegistry(Registry().Groups.Where(group => !BuiltInGroups.IsLocked(group))));
         Host.Step(10);
         Assert.NotNull(Registry().GetGroupById(BuiltInGroups.LockedId));
         Assert.Equal("locked", Settings("B").GroupName);
