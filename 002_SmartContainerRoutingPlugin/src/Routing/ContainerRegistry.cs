@@ -28,9 +28,14 @@ namespace SmartContainerRouting.Plugin.Routing
         public static void ClearGroup(string groupName)
         {
             var key = GroupNameNormalizer.Normalize(groupName);
+            if (key == null)
+            {
+                return;
+            }
+
             foreach (var chest in Chests.ToArray())
             {
-                if (chest != null && chest.IsValid && key != null && chest.GetSettings().GroupName == key)
+                if (chest != null && chest.IsValid && chest.GetSettings().GroupName == key)
                 {
                     chest.SetGroup(null);
                 }
