@@ -4,13 +4,14 @@ using UnityEngine.UI;
 
 namespace TMPro
 {
-    // Horizontal and vertical parts are separate bits, so they can be ORed.
+    // Each preset carries a horizontal part (low byte) and a vertical part (high byte); Left and
+    // Center are vertically middle, Top is horizontally centred.
     public enum TextAlignmentOptions
     {
-        Left = 1,
-        Center = 2,
-        Top = 256,
-        TopLeft = Top | Left,
+        Left = 0x201,
+        Center = 0x202,
+        Top = 0x102,
+        TopLeft = 0x101,
     }
 
     public enum TextWrappingModes

@@ -24,11 +24,13 @@ public class PeerVersionTrackerTests
     [Fact]
     public void UnannouncedModTrafficCountsAsOutdated()
     {
-        var tracker = Connected((1, ""), (2, "Bob"));
+        var tracker = Connected((1, ""), (2, "Bob"), (3, null));
         tracker.SawUnannouncedModTraffic(1, 1);
+        tracker.SawUnannouncedModTraffic(3, 1);
 
-        Assert.Equal(new[] { "A player" }, tracker.Outdated());
-        Assert.Equal(new[] { 1L }, tracker.ConfirmedOutdatedPeerIds());
+        Assert.Equal(new[] { "A player", "A player" }, tracker.Outdated());
+        Assert.Equal(new[] { 1L, 3L }, tracker.ConfirmedOutdatedPeerIds());
+        Assert.Equal("A player", tracker.NameOf(3));
     }
 
     [Fact]

@@ -148,12 +148,12 @@ public sealed class PeerVersionTracker
         .OrderBy(id => id)
         .ToArray();
 
-    public string NameOf(long peerId) => _peers.TryGetValue(peerId, out var peer) && peer.Name!.Length > 0
-        ? peer.Name
+    public string NameOf(long peerId) => _peers.TryGetValue(peerId, out var peer) && !string.IsNullOrEmpty(peer.Name)
+        ? peer.Name!
         : "A player";
 
     public IReadOnlyList<string> Outdated() => ConfirmedOutdated()
-        .Select(pair => pair.Value.Name!.Length > 0 ? pair.Value.Name : "A player")
+        .Select(pair => !string.IsNullOrEmpty(pair.Value.Name) ? pair.Value.Name! : "A player")
         .OrderBy(name => name, StringComparer.Ordinal)
         .ToArray();
 

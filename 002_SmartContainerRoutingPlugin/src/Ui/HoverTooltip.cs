@@ -110,7 +110,7 @@ namespace SmartContainerRouting.Plugin.Ui
             scrim.raycastTarget = false;
 
             TMP_Text text = UiFactory.CreateText(_panel.transform, body);
-            text.alignment = TextAlignmentOptions.Left | TextAlignmentOptions.Top;
+            text.alignment = TextAlignmentOptions.TopLeft;
             text.fontSize = 14f;
             // Extends text to the right instead of making it wrap vertically
             text.textWrappingMode = TextWrappingModes.NoWrap;
