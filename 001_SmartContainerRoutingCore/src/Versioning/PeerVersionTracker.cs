@@ -153,7 +153,7 @@ public sealed class PeerVersionTracker
         : "A player";
 
     public IReadOnlyList<string> Outdated() => ConfirmedOutdated()
-        .Select(pair => !string.IsNullOrEmpty(pair.Value.Name) ? pair.Value.Name! : "A player")
+        .Select(pair => NameOf(pair.Key))
         .OrderBy(name => name, StringComparer.Ordinal)
         .ToArray();
 
