@@ -79,7 +79,7 @@ internal static class ModPresence
         {
             _broadcastPending = false;
             _nextBroadcast = now + RebroadcastSeconds;
-            ZRoutedRpc.instance.InvokeRoutedRPC(0L, PresentRpc, "0.2.3");
+            ZRoutedRpc.instance.InvokeRoutedRPC(0L, PresentRpc, SmartContainerRoutingPlugin.PluginVersion);
         }
     }
 
@@ -164,7 +164,7 @@ internal static class ModPresence
     {
         VersionCheck.Announced(sender, version);
         if (sender == 0L || sender == ZDOMan.GetSessionID()
-            || PeerVersionTracker.IsOlderThan(version, "0.2.3"))
+            || PeerVersionTracker.IsOlderThan(version, PeerVersionTracker.MinimumSafeVersion))
         {
             return;
         }

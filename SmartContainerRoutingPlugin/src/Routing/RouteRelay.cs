@@ -286,7 +286,7 @@ namespace SmartContainerRouting.Plugin.Routing
                         && Unpack(package, out var preview) is {} item && Accepts(chest, item, preview)
                         ? ContainerRoutingService.AddRouted(chest, item)
                         : 0;
-                    zdo.Set("SCR_RelayReceipts", RelayReceipts.Add(receipts, sender, requestId, accepted, 64));
+                    zdo.Set("SCR_RelayReceipts", RelayReceipts.Add(receipts, sender, requestId, accepted, RelayReceipts.DefaultCapacity));
                     if (accepted > 0)
                     {
                         SmartContainerRoutingPlugin.Log.LogInfo(

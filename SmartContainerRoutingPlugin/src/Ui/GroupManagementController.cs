@@ -214,8 +214,8 @@ namespace SmartContainerRouting.Plugin.Ui
 
             _lastRegistryBlob = GroupRegistryAccess.CurrentBlob();
             GroupRegistry registry = GroupRegistryAccess.Load();
-            bool hasLockedGroup = registry.GetGroupById("builtin:locked") != null
-                || !registry.HasGroup("Locked");
+            bool hasLockedGroup = registry.GetGroupById(BuiltInGroups.LockedId) != null
+                || !registry.HasGroup(BuiltInGroups.LockedName);
             int userGroupCount = registry.Groups
                 .Count(group => !BuiltInGroups.IsLocked(group)) + (hasLockedGroup ? 1 : 0);
             float contentListHeight = Mathf.Min(MaxContentListHeight, (userGroupCount + 1) * 28f);
@@ -236,7 +236,7 @@ namespace SmartContainerRouting.Plugin.Ui
         private void BuildLockedRow(Transform content, GroupRegistry registry)
         {
             GameObject row = UiFactory.CreateRow(content, "Row_Locked");
-            bool exists = registry.GetGroupById("builtin:locked") != null;
+            bool exists = registry.GetGroupById(BuiltInGroups.LockedId) != null;
             bool isSelected = BuiltInGroups.IsLocked(registry, _source?.GetSettings().GroupName);
 
             Button select = UiFactory.CreateButton(row.transform, "Locked", () =>
@@ -253,10 +253,10 @@ namespace SmartContainerRouting.Plugin.Ui
                     if (!exists)
                     {
                         GroupRegistryRpc.Request(GroupRegistryMutation.CreateGroup(
-                            "Locked", LocalPlayerId(), "builtin:locked"));
+                            BuiltInGroups.LockedName, LocalPlayerId(), BuiltInGroups.LockedId));
                     }
                     source.SetHeld(false); // locking overrides held
-                    source.SetGroup("Locked", "builtin:locked");
+                    source.SetGroup(BuiltInGroups.LockedName, BuiltInGroups.LockedId);
                 }
                 Rebuild();
             });
@@ -388,7 +388,7 @@ namespace SmartContainerRouting.Plugin.Ui
                     Rebuild();
                 });
 
-            TextInput.instance.RequestText(receiver, "$scr_group_name", 32);
+            TextInput.instance.RequestText(receiver, "$scr_group_name", DisplayNameSanitizer.MaxLength);
             _nameEditorRequested = true;
             PrepareForTextInput();
             StartCoroutine(FocusNameOnNextFrame(selectAll: true));
@@ -471,7 +471,7 @@ namespace SmartContainerRouting.Plugin.Ui
                     Rebuild();
                 });
 
-            TextInput.instance.RequestText(receiver, "$scr_group_name", 32);
+            TextInput.instance.RequestText(receiver, "$scr_group_name", DisplayNameSanitizer.MaxLength);
             _nameEditorRequested = true;
             PrepareForTextInput();
             StartCoroutine(FocusNameOnNextFrame(selectAll: false));
