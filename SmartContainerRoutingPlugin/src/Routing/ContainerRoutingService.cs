@@ -37,7 +37,7 @@ internal static class ContainerRoutingService
     {
         if (PendingCapacityChanges.Count == 0 && PendingInventoryChanges.Count == 0
             && PendingReroutes.Count == 0
-            || IsRouting || !GroupRegistryAccess.TryLoad(out GroupRegistry groups))
+            || IsRouting || !GroupRegistryAccess.TryLoad(out _))
         {
             return;
         }

@@ -174,7 +174,7 @@ namespace SmartContainerRouting.Plugin.Routing
             {
                 return false;
             }
-            var escrow = new Escrow(item, sourceId, ((UnityEngine.Component)source).transform.position, destinationId, isReturn: false)
+            var escrow = new Escrow(item, sourceId, source.transform.position, destinationId, isReturn: false)
             {
                 // The whole zone holds: it's where this item belongs, and where it goes
                 // if the destination can't take it either.
@@ -331,7 +331,7 @@ namespace SmartContainerRouting.Plugin.Routing
                 if (source != null)
                 {
                     var destination = FindLoaded(escrow.Destination);
-                    RoutingNotifier.Moved(source, destination, destination != null ? ((UnityEngine.Component)destination).transform.position : ((UnityEngine.Component)source).transform.position,
+                    RoutingNotifier.Moved(source, destination, destination != null ? destination.transform.position : source.transform.position,
                         ItemTypeResolver.GetItemType(escrow.Item), added, relayed: true);
                 }
             }

@@ -314,7 +314,7 @@ internal sealed class ContainerPanelController : MonoBehaviour
         GroupRegistry registry;
         if (groupName == null || !GroupRegistryAccess.TryLoad(out registry) || registry.GetGroup(groupName) is not { } group)
         {
-            string none = GroupButtonHover.Describe(null, System.Linq.Enumerable.Empty<string>());
+            string none = GroupButtonHover.Describe(null, Enumerable.Empty<string>());
             string noneStatus = DescribeRoutes();
             return none + (noneStatus != null ? "\n\n" + noneStatus : string.Empty);
         }

@@ -154,7 +154,7 @@ namespace SmartContainerRouting.Plugin.Ui
 
         public string RoutingId => IsValid ? _nview.GetZDO().m_uid.ToString() : GetInstanceID().ToString();
 
-        public ZDOID? ZdoId => IsValid ? _nview.GetZDO().m_uid : (ZDOID?)null;
+        public ZDOID? ZdoId => IsValid ? _nview.GetZDO().m_uid : null;
 
         public void RefreshKnownItems()
         {
@@ -226,17 +226,15 @@ namespace SmartContainerRouting.Plugin.Ui
             _knownCapacity = currentCandidate;
             var budget = NewArrivalFilter.ComputeBudget(retainedStacks, nextStacks);
             var additionsWithinBudget = NewArrivalFilter.SelectWithinBudget(budget, added, ToStack);
-            var growthWithinBudget = NewArrivalFilter.SelectWithinBudget(budget, addedQuantityByItem, growth => new ItemTypeQuantity(ItemTypeResolver.GetItemType(growth.Item1), growth.Item2));
-            LogArrivalsInStrictChest(additionsWithinBudget.Select(ToStack).Concat(growthWithinBudget.Select(growth => new ItemTypeQuantity(ItemTypeResolver.GetItemType(growth.Item1), growth.Item2))));
+            var growthWithinBudget = NewArrivalFilter.SelectWithinBudget(budget, addedQuantityByItem, growth => new ItemTypeQuantity(ItemTypeResolver.GetItemType(growth.Item), growth.Quantity));
+            LogArrivalsInStrictChest(additionsWithinBudget.Select(ToStack).Concat(growthWithinBudget.Select(growth => new ItemTypeQuantity(ItemTypeResolver.GetItemType(growth.Item), growth.Quantity))));
             foreach (var item in additionsWithinBudget)
             {
                 ContainerRoutingService.TryRoute(this, item, item.m_stack);
             }
             foreach (var growth in growthWithinBudget)
             {
-                var item = growth.Item1;
-                var qty = growth.Item2;
-                ContainerRoutingService.TryRoute(this, item, qty);
+                ContainerRoutingService.TryRoute(this, growth.Item, growth.Quantity);
             }
             if (hasMoreCapacity)
             {
