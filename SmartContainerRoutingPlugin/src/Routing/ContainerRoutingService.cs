@@ -216,16 +216,16 @@ internal static class ContainerRoutingService
             return;
         }
 
-        string itemName = ItemTypeResolver.GetItemType(item);
+        string itemType = ItemTypeResolver.GetItemType(item);
         ContainerSettings sourceSettings = source.GetSettings();
-        if (ContainerRouter.IsSettled(sourceSettings, groups, itemName)
-            || ContainerRouter.IsEligibleDestination(sourceSettings, groups, itemName)
+        if (ContainerRouter.IsSettled(sourceSettings, groups, itemType)
+            || ContainerRouter.IsEligibleDestination(sourceSettings, groups, itemType)
             && !HasPriorityChest(sourceSettings.GroupName, source))
         {
             return;
         }
 
-        PlacedItem placed = new PlacedItem(itemName, source.GetPosition());
+        PlacedItem placed = new PlacedItem(itemType, source.GetPosition());
         Dictionary<string, ContainerRoutingBehaviour> candidateById = new Dictionary<string, ContainerRoutingBehaviour>();
         List<ContainerRoutingCandidate> candidates = new List<ContainerRoutingCandidate>();
         foreach (ContainerRoutingBehaviour chest in ContainerRegistry.All)
@@ -423,9 +423,9 @@ internal static class ContainerRoutingService
             return;
         }
 
-        string itemName = ItemTypeResolver.GetItemType(item);
+        string itemType = ItemTypeResolver.GetItemType(item);
         PlacedItem placed = new PlacedItem(
-                itemName,
+                itemType,
                 new Position(position.x, position.y, position.z));
         HashSet<ContainerRoutingBehaviour> tried = new HashSet<ContainerRoutingBehaviour>();
 
@@ -472,7 +472,7 @@ internal static class ContainerRoutingService
             }
 
             SmartContainerRoutingPlugin.Log.LogInfo(
-                    $"[Routing] Put {gained} {itemName} into chest {chosen.RoutingId} (group {chosen.GetSettings().GroupName ?? "none"}) instead of the ground.");
+                    $"[Routing] Put {gained} {itemType} into chest {chosen.RoutingId} (group {chosen.GetSettings().GroupName ?? "none"}) instead of the ground.");
             item.m_stack -= gained;
         }
     }

@@ -144,17 +144,17 @@ internal static class ModPresence
             return;
         }
 
-        foreach (KeyValuePair<long, string> reporter in ReportedWithoutMod)
+        foreach (KeyValuePair<long, string> reported in ReportedWithoutMod)
         {
-            if (reporter.Key == ZDOMan.GetSessionID() || !InGame.Contains(reporter.Key)
-                || IsConfirmed(reporter.Key) || !WarnedWithoutMod.Add(reporter.Key))
+            if (reported.Key == ZDOMan.GetSessionID() || !InGame.Contains(reported.Key)
+                || IsConfirmed(reported.Key) || !WarnedWithoutMod.Add(reported.Key))
             {
                 continue;
             }
 
             Player.m_localPlayer.Message(
                     MessageHud.MessageType.Center,
-                    reporter.Value + " doesn't have Storage Groups 0.2 or newer."
+                    reported.Value + " doesn't have Storage Groups 0.2 or newer."
                     + "\nChests they hold won't sort until they leave or update.");
             break;
         }
@@ -210,8 +210,8 @@ internal static class ModPresence
             return;
         }
 
-        int reporterCount = package.ReadInt();
-        for (int i = 0; i < reporterCount; i++)
+        int reportedCount = package.ReadInt();
+        for (int i = 0; i < reportedCount; i++)
         {
             long id = package.ReadLong();
             ReportedWithoutMod[id] = package.ReadString();

@@ -283,7 +283,7 @@ namespace SmartContainerRouting.Plugin.Routing
                 if (zdo != null && !RelayReceipts.TryFind(receipts, sender, requestId, out accepted))
                 {
                     accepted = chest.IsRoutingReady && chest.IsEligibleRoutingDestination && !chest.IsHeld && !chest.IsLockedOrUnknown
-                        && Unpack(package, out var preview) is {} item && Accepts(chest, item, preview)
+                        && Unpack(package, out var isReturn) is {} item && Accepts(chest, item, isReturn)
                         ? ContainerRoutingService.AddRouted(chest, item)
                         : 0;
                     zdo.Set("SCR_RelayReceipts", RelayReceipts.Add(receipts, sender, requestId, accepted, RelayReceipts.DefaultCapacity));

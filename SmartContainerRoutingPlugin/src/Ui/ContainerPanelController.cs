@@ -204,7 +204,7 @@ internal sealed class ContainerPanelController : MonoBehaviour
                 PanelArtRightEdge(panel, panelRight, scale.x), TitleRightEdge(_gui.m_containerName)),
                 RightEdge(_gui.m_takeAllButton)),
             RightEdge(_gui.m_stackAllButton)) + gap;
-        float rightMost = panelTop - inset - _row.rect.height * scale.y;
+        float columnBottom = panelTop - inset - _row.rect.height * scale.y;
 
         float columnRight = rightEdge + ColumnWidth * scale.x;
 
@@ -217,7 +217,7 @@ internal sealed class ContainerPanelController : MonoBehaviour
                 ? weightParent
                 : _gui.m_containerWeight.rectTransform, includeChildren: true);
             if (rightEdge < weightBounds.Right && columnRight > weightBounds.Left &&
-                rightMost < weightBounds.Top + inset)
+                columnBottom < weightBounds.Top + inset)
                 rightEdge = Mathf.Max(rightEdge, weightBounds.Right + gap);
         }
 

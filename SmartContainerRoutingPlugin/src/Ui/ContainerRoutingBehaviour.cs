@@ -446,8 +446,8 @@ namespace SmartContainerRouting.Plugin.Ui
             label.textWrappingMode = TMPro.TextWrappingModes.NoWrap;
             label.overflowMode = TMPro.TextOverflowModes.Ellipsis;
             label.raycastTarget = false;
-            var labelRect = label.gameObject.AddComponent<LayoutElement>();
-            labelRect.preferredHeight = height - 20f;
+            var labelLayout = label.gameObject.AddComponent<LayoutElement>();
+            labelLayout.preferredHeight = height - 20f;
         }
 
         private void Hide()
@@ -503,8 +503,8 @@ namespace SmartContainerRouting.Plugin.Ui
             label.textWrappingMode = TMPro.TextWrappingModes.Normal;
             label.overflowMode = TMPro.TextOverflowModes.Ellipsis;
             label.raycastTarget = false;
-            var labelRect = label.gameObject.AddComponent<LayoutElement>();
-            labelRect.preferredHeight = 175f;
+            var labelLayout = label.gameObject.AddComponent<LayoutElement>();
+            labelLayout.preferredHeight = 175f;
         }
 
         public void OnPointerExit(UnityEngine.EventSystems.PointerEventData eventData)

@@ -272,14 +272,14 @@ namespace SmartContainerRouting.Plugin.Ui
         /// </summary>
         static int SortingOrderAboveInventory()
         {
-            var anchor = InventoryGui.instance != null ? InventoryGui.instance.GetComponentInParent<Canvas>() : null;
-            if (anchor == null)
+            var inventoryCanvas = InventoryGui.instance != null ? InventoryGui.instance.GetComponentInParent<Canvas>() : null;
+            if (inventoryCanvas == null)
             {
                 return 1;
             }
 
-            var reference = anchor.isRootCanvas || anchor.overrideSorting ? anchor : anchor.rootCanvas;
-            return reference.sortingOrder + 1;
+            var root = inventoryCanvas.isRootCanvas || inventoryCanvas.overrideSorting ? inventoryCanvas : inventoryCanvas.rootCanvas;
+            return root.sortingOrder + 1;
         }
     }
 }

@@ -36,24 +36,24 @@ internal static class PopupStyle
             background.GetComponent<LayoutElement>() ?? background.AddComponent<LayoutElement>();
         layoutElement.ignoreLayout = true;
 
-        RectTransform br = (RectTransform)background.transform;
-        RectTransform sr = (RectTransform)source.transform;
-        bool fullStretch = sr.anchorMin == Vector2.zero && sr.anchorMax == Vector2.one;
-        br.anchorMin = Vector2.zero;
-        br.anchorMax = Vector2.one;
-        br.pivot = new Vector2(0.5f, 0.5f);
-        br.offsetMin = fullStretch ? sr.offsetMin : Vector2.zero;
-        br.offsetMax = fullStretch ? sr.offsetMax : Vector2.zero;
+        RectTransform backgroundRect = (RectTransform)background.transform;
+        RectTransform sourceRect = (RectTransform)source.transform;
+        bool fullStretch = sourceRect.anchorMin == Vector2.zero && sourceRect.anchorMax == Vector2.one;
+        backgroundRect.anchorMin = Vector2.zero;
+        backgroundRect.anchorMax = Vector2.one;
+        backgroundRect.pivot = new Vector2(0.5f, 0.5f);
+        backgroundRect.offsetMin = fullStretch ? sourceRect.offsetMin : Vector2.zero;
+        backgroundRect.offsetMax = fullStretch ? sourceRect.offsetMax : Vector2.zero;
 
-        Graphic[] background2Graphics = background.GetComponentsInChildren<Graphic>(true);
-        foreach (Graphic g in background2Graphics)
+        Graphic[] backgroundGraphics = background.GetComponentsInChildren<Graphic>(true);
+        foreach (Graphic graphic in backgroundGraphics)
         {
-            g.raycastTarget = false;
+            graphic.raycastTarget = false;
         }
 
         // Keep the copy's graphics in step with the vanilla background's.
         background.AddComponent<GraphicsMirror>().Initialize(
-            source.GetComponentsInChildren<Graphic>(true), background2Graphics);
+            source.GetComponentsInChildren<Graphic>(true), backgroundGraphics);
 
         Image panelImage = panel.GetComponent<Image>();
         if (panelImage != null)
