@@ -6,7 +6,7 @@ using UnityEngine;
 namespace SmartContainerRouting.Plugin.Ui
 {
     /// <summary>
-    /// Under a chest's hover text appends a "Destination group: ..." line,
+    /// Under a chest's hover text appends its group, Strict and ward line,
     /// but only on chests routing can touch. Formatting lives in
     /// Core.Text.ContainerHoverText.
     /// </summary>

@@ -8,7 +8,7 @@ using UnityEngine.UI;
 namespace SmartContainerRouting.Plugin.Ui
 {
     /// <summary>
-    /// Read-only popup listing a group's <c>ItemTypes</c>, anchored above the opened chest. Each row
+    /// Popup listing a group's <c>ItemTypes</c>, anchored above the opened chest. Each row
     /// offers a per-item <c>Remove</c> that calls <c>GroupRegistryMutation.UnassignItem</c>
     /// through <c>GroupRegistryRpc.Request</c>.
     /// Mutually exclusive with the manage popup: opening this closes the management popup if it is open.
