@@ -19,7 +19,7 @@ internal sealed class ContainerPanelController : MonoBehaviour
 {
     private static ContainerPanelController _instance;
     
-    private RectTransform _row;
+    private RectTransform _column;
     private TMP_Text _groupButtonLabel;
     private Button _newGroupButton;
     private Button _addButton;
@@ -38,19 +38,19 @@ internal sealed class ContainerPanelController : MonoBehaviour
     private bool _layoutDirty;
     private int _framesSinceShown;
 
-    // Frames after the chest opens during which the row's layout is rebuilt
+    // Frames after the chest opens during which the column's layout is rebuilt
     // every frame, while the panel settles.
     private const int SettleFrames = 10;
     
     // Art elements that may stick out past the panel outline rather than
     // ending at the panel edge, so measuring the panel alone could place the
-    // row through its border art.
+    // column through its border art.
     private static readonly string[] PanelArtPaths = { "Bkg", "selected_frame/selected (1)" };
 
     // How far the panel's border art reaches beyond its outline.
     private const float PanelArtOverhang = 10f;
 
-    // A touch of breathing room between the panel's right edge and the row.
+    // A touch of breathing room between the panel's right edge and the column.
     private const float TopInset = 8f;
     private const float Gap = 8f;
     private const float ColumnWidth = 140f;
@@ -82,16 +82,16 @@ internal sealed class ContainerPanelController : MonoBehaviour
         controller._gui = gui;
         controller._current = behaviour;
         controller._framesSinceShown = 0;
-        controller._row?.gameObject.SetActive(true);
+        controller._column?.gameObject.SetActive(true);
         controller.Refresh();
-        controller.PositionRow();
+        controller.PositionColumn();
     }
 
     private void Hide()
     {
         ReleaseHold();
         _current = null;
-        _row?.gameObject.SetActive(false);
+        _column?.gameObject.SetActive(false);
     }
 
     private static ContainerPanelController GetOrCreate(InventoryGui gui)
@@ -100,24 +100,24 @@ internal sealed class ContainerPanelController : MonoBehaviour
             return _instance;
 
         // Parented to the panel element, so it shows and hides with it.
-        var rowObject = new GameObject("SCR_ContainerControls", typeof(RectTransform), typeof(VerticalLayoutGroup),
+        var columnObject = new GameObject("SCR_ContainerControls", typeof(RectTransform), typeof(VerticalLayoutGroup),
             typeof(ContentSizeFitter));
-        rowObject.transform.SetParent(gui.m_container, false);
+        columnObject.transform.SetParent(gui.m_container, false);
 
-        var fit = rowObject.GetComponent<ContentSizeFitter>();
+        var fit = columnObject.GetComponent<ContentSizeFitter>();
         fit.horizontalFit = ContentSizeFitter.FitMode.Unconstrained;
         fit.verticalFit = ContentSizeFitter.FitMode.PreferredSize;
 
         // Anchored at the panel's top-right corner, growing downward.
-        var rect = rowObject.GetComponent<RectTransform>();
+        var rect = columnObject.GetComponent<RectTransform>();
         rect.anchorMin = new Vector2(1, 1);
         rect.anchorMax = new Vector2(1, 1);
         rect.pivot = new Vector2(0, 1);
         rect.sizeDelta = new Vector2(ColumnWidth, rect.sizeDelta.y);
 
-        _instance = rowObject.AddComponent<ContainerPanelController>();
-        _instance._row = rect;
-        _instance.Build(rowObject.GetComponent<VerticalLayoutGroup>());
+        _instance = columnObject.AddComponent<ContainerPanelController>();
+        _instance._column = rect;
+        _instance.Build(columnObject.GetComponent<VerticalLayoutGroup>());
         return _instance;
     }
 
@@ -172,9 +172,9 @@ internal sealed class ContainerPanelController : MonoBehaviour
     private static readonly List<RectTransform> ScratchRects = new();
     private static readonly Vector3[] ScratchCorners = new Vector3[4];
 
-    private void PositionRow()
+    private void PositionColumn()
     {
-        if (_row == null || _gui == null)
+        if (_column == null || _gui == null)
             return;
 
         // Before InventoryGui has built the panel.
@@ -183,10 +183,10 @@ internal sealed class ContainerPanelController : MonoBehaviour
             return;
 
         // Only while the chest is still opening, or after the controls
-        // changed; the row's own size is left alone otherwise.
+        // changed; the column's own size is left alone otherwise.
         if (_layoutDirty || _framesSinceShown <= SettleFrames)
         {
-            LayoutRebuilder.ForceRebuildLayoutImmediate(_row);
+            LayoutRebuilder.ForceRebuildLayoutImmediate(_column);
             _layoutDirty = false;
         }
 
@@ -204,7 +204,7 @@ internal sealed class ContainerPanelController : MonoBehaviour
                 PanelArtRightEdge(panel, panelRight, scale.x), TitleRightEdge(_gui.m_containerName)),
                 RightEdge(_gui.m_takeAllButton)),
             RightEdge(_gui.m_stackAllButton)) + gap;
-        float columnBottom = panelTop - inset - _row.rect.height * scale.y;
+        float columnBottom = panelTop - inset - _column.rect.height * scale.y;
 
         float columnRight = rightEdge + ColumnWidth * scale.x;
 
@@ -229,12 +229,12 @@ internal sealed class ContainerPanelController : MonoBehaviour
                 rightEdge = Mathf.Min(rightEdge, WorldBounds(canvasArea).Right - gap - ColumnWidth * scale.x);
         }
 
-        _row.anchoredPosition = new Vector2((rightEdge - panelRight) / scale.x, -TopInset);
+        _column.anchoredPosition = new Vector2((rightEdge - panelRight) / scale.x, -TopInset);
     }
 
     // Art elements that stick out past the panel outline by a fixed distance
     // rather than ending at the panel edge, so measuring the panel alone
-    // places the row clear of the panel but through its border art.
+    // places the column clear of the panel but through its border art.
     private static float PanelArtRightEdge(RectTransform panel, float panelRight, float scaleX)
     {
         float edge = panelRight + PanelArtOverhang * scaleX;
@@ -483,6 +483,6 @@ internal sealed class ContainerPanelController : MonoBehaviour
     {
         Refresh();
         _framesSinceShown++;
-        PositionRow();
+        PositionColumn();
     }
 }
